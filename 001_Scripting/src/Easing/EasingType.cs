@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Easing
+{
+	//
+	//  The type of easing applied
+	//
+	public enum EasingType
+	{
+		/// <summary>
+		/// The shapes run from Step through Linear to higher polynomial powers.
+		/// </summary>
+		Step,
+		Linear,
+		Sine,
+		Quadratic,
+		Cubic,
+		Quartic,
+		Quintic
+	}
+
+}

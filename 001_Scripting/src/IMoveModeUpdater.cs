@@ -1,0 +1,19 @@
+using UnityEngine;
+ 
+/// <summary>
+/// Default is the first member, so an unset MoveMode field reads as Default.
+/// </summary>
+public enum MoveMode {
+    Default,
+    HangGlider,
+    JetPack,
+    Umbrella,
+    Trampoline,
+    IceSkate,
+    Sled,
+    Balloon,
+}
+
+ public interface IMoveModeUpdater {
+     MoveMode UpdateMoveMode(ICharacterUpdateContext context);
+ }

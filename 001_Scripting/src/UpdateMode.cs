@@ -1,0 +1,9 @@
+public enum UpdateMode {
+	/// <summary>
+	/// Names the Unity loop phase to run in. FixedUpdate follows the physics step, not once per
+	/// frame.
+	/// </summary>
+	Update,
+	LateUpdate,
+	FixedUpdate
+}
