@@ -7,5 +7,7 @@ public enum InputTrackingState {
 	NotTracking,
 	Mouse,
 	Keyboard,
-	Touch
+	Touch,
+	NotTracked = NotTracking,
+	None = NotTracking
 }

@@ -299,8 +299,8 @@ public class Sequence<T> : ISequence<T>, ISequenceState, ISequenceContext
                     // New current element
                     curElement = elements[curElementIndex];
 
-                    // calculate out play back
-                    float elementLeftOver = elementEllapsed - curElement.Length;
+                    // calculate out play back past the end of the element that ended
+                    float elementLeftOver = elementEllapsed - elements[curElementIndex - 1].Length;
                     elementStartTime = (Time.time - elementLeftOver);
 
                     // recalculate progress for new current element with leftover

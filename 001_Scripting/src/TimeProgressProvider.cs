@@ -40,5 +40,14 @@ public class TimeProgressProvider : IAnimationProgressProvider
         }
     }
 
+    public bool Stop
+    {
+        get
+        {
+            // The animation is done once its time span has passed.
+            return Time.time >= endTime;
+        }
+    }
+
     #endregion
 }

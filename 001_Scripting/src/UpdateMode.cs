@@ -5,5 +5,13 @@ public enum UpdateMode {
 	/// </summary>
 	Update,
 	LateUpdate,
-	FixedUpdate
+	FixedUpdate,
+	Manual,
+	None,
+	OnUpdate = Update,
+	OnLateUpdate = LateUpdate,
+	OnFixedUpdate = FixedUpdate,
+	UPDATE = Update,
+	LATE_UPDATE = LateUpdate,
+	RigidBody = FixedUpdate
 }

@@ -26,6 +26,8 @@ public static class Utils
 	public static readonly int occludingEnvObjectsRayCastMask 	= -1;
 	
 	public static readonly int worldAndEnvObjectsRayCastMask	= -1;
+	// Ground is the World layer.
+	public static readonly int groundRayCastMask			= -1;
 	
 	public static readonly int uiRayCastMask 				= -1;
 	
@@ -62,6 +64,7 @@ public static class Utils
 		// those.
 		worldAndPlayerRayCastMask	= worldRayCastMask  | playerRayCastMask;
 		worldAndEnvObjectsRayCastMask	= worldRayCastMask  | envObjectsRayCastMask;
+		groundRayCastMask		= worldRayCastMask;
 		atmosphereRayCastMask	= 1 << atmosphereLayerId;
 
 		tapableRayCastMask		= 1 << tapableLayerId;
@@ -312,7 +315,7 @@ public static class Utils
 	/// Up is kept exact and forward is projected onto the plane normal to it. A forward parallel to
 	/// up gives a zero cross product and no usable direction.
 	/// </summary>
-	public static Quaternion LookRotationUpPriority( Vector3 forward, Vector3 up )
+	public static Quaternion LookRotationUpPriority( this Vector3 forward, Vector3 up )
 	{
 		if(forward.magnitude < 0.5f && Debug.isDebugBuild)
 			Debug.LogWarning("Bad forward vector");
@@ -519,12 +522,12 @@ public static class Utils
 		return localYInWorldScale.magnitude;
 	}
 
-	public static bool CloseToZero( Vector3 v, float epsilon = 0.000001f)
+	public static bool CloseToZero( this Vector3 v, float epsilon = 0.000001f)
 	{
 		return Mathf.Abs(v.magnitude) <= epsilon;
 	}
 	
-	public static bool CloseToZeroFast( Vector3 v, float epsilon = 0.000001f)
+	public static bool CloseToZeroFast( this Vector3 v, float epsilon = 0.000001f)
 	{
 		if(Mathf.Abs(v.x) > epsilon)
 			return false;

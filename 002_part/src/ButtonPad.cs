@@ -1,13 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public enum InputTrackingState {
-	NotTracked,
-	Mouse,
-	Keyboard,
-	Touch,
-};
-
 /// <summary>
 /// On-screen button that can be held by a touch, a mouse button or a key, and also consumes UI
 /// pointer events that land on it.

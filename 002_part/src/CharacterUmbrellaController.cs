@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 public class CharacterUmbrellaController : MonoBehaviour, ITriggerReceiver, // for loading into state
-Actions.Contracts.IActionButtonHandler, // reaction button handling
+IActionButtonHandler, // reaction button handling
 ICharacterHeightUpdater,
 ICameraOffsetUpdater, // for moving camera height
 ILookAtOffsetUpdater,
@@ -267,7 +267,7 @@ ITargetOrientationUpdater
 		inputStack.StopHandling((ICameraOffsetUpdater)this);
 		inputStack.StopHandling((ILookAtOffsetUpdater)this);
 		inputStack.StopHandling((ICameraFOVUpdater)this);
-		inputStack.StopHandling((Actions.Contracts.IActionButtonHandler)this);
+		inputStack.StopHandling((IActionButtonHandler)this);
 		inputStack.StopHandling((ITargetOrientationUpdater)this);
 		inputStack.StopHandling((ITargetPositionUpdater)this);
 		inputStack.StopHandling((ICharacterHeightOffsetBlendUpdater)this);
@@ -348,7 +348,7 @@ ITargetOrientationUpdater
 				
 		CustomEvents.FireLockOn(this.gameObject, new LockTarget(transform, true, true, null, false, true));
 		inputStack.StartHandling((IInputStateUpdater)this);
-		inputStack.StartHandling((Actions.Contracts.IActionButtonHandler)this);
+		inputStack.StartHandling((IActionButtonHandler)this);
 	}
 	#endregion
 	
@@ -368,9 +368,9 @@ ITargetOrientationUpdater
 		return false;
 	}
 
-	public Actions.ActionButtonIcon UpdateActionButtonIcon (ICharacterUpdateContext context)
+	public ActionButtonIcon UpdateActionButtonIcon (ICharacterUpdateContext context)
 	{
-		return (allowAction) ? Actions.ActionButtonIcon.AttackButton : Actions.ActionButtonIcon.FadedAttackButton;
+		return (allowAction) ? ActionButtonIcon.AttackButton : ActionButtonIcon.FadedAttackButton;
 	}
 	#endregion
 

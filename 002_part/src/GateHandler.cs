@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
+using Networking.Data.Structures;
 /// <summary>
 /// Gate state machine; the animator reports completion through GateEvent, which sets the final
 /// state and swaps the open or closed colliders.

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Swaps the player onto skates when the area's ice value crosses the enter/exit thresholds and
 /// takes over movement and the action button while skating.
 /// </summary>
-[RequireComponent(typeof(PhysicsCharacterUpdater))]
+[RequireComponent(typeof(PhysicalCharacterCameraRigController))]
 public class IceSkatingHandler : MonoBehaviour, IActionButtonHandler, ICharacterHeightUpdater, ICharacterHeightOffsetBlendUpdater, ITargetPositionUpdater, IAreaSurfaceTypeUpdater, IMultiUpdater
 {
     public GameObject iceSkatesGameObject;

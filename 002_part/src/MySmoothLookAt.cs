@@ -1,15 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Picks which engine callback runs LookAt.
-/// </summary>
-public enum UpdateMode
-{
-    Update,
-    LateUpdate,
-    FixedUpdate
-}
-
 
 /// <summary>
 /// Also runs in the editor, so the turning can be seen without entering play mode.

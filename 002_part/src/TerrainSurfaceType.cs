@@ -16,6 +16,13 @@ public partial class TerrainSurfaceType : MonoBehaviour, IAreaSurfaceTypeProvide
 		}
 	}
 
+	// The amounts are sampled from the map at this object's position.
+	public GameObject AreaSurfaceGameObject {
+		get {
+			return this.gameObject;
+		}
+	}
+
 	// Use this for initialization
 	void Start () {
 	

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using Networking.Data.Structures;
 
 
 public class WaterValveHandler : MonoBehaviour, ITriggerReceiver, IActionButtonHandler, IInputStateUpdater, ICameraFOVUpdater, ITargetPositionUpdater, ICameraGoalUpdater, ICharacterOrientationUpdater, ICharacterPositionUpdater {

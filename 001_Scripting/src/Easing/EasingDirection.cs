@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace Easing
-{
 	//
 	//  The direction to apply to the easing (like ease in, or ease out)
 	//
@@ -15,4 +13,3 @@ namespace Easing
 		InOut
 	}
 
-}

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace Easing
-{
 	//
 	//  The type of easing applied
 	//
@@ -16,7 +14,16 @@ namespace Easing
 		Quadratic,
 		Cubic,
 		Quartic,
-		Quintic
+		Quintic,
+		Circular,
+		Back,
+		Slerp,
+		CubicInOut,
+		CubicOut,
+		Quad = Quadratic,
+		Cubed = Cubic,
+		Sinusoidal = Sine,
+		sine = Sine,
+		Cirtular = Circular
 	}
 
-}

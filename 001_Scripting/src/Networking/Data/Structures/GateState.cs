@@ -11,6 +11,10 @@ namespace Networking.Data.Structures
 		Open,
 		Closing,
 		Closed,
-		Opening
+		Opening,
+		OPEN = Open,
+		CLOSING = Closing,
+		CLOSED = Closed,
+		OPENING = Opening
 	}
 }

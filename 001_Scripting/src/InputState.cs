@@ -1,0 +1,7 @@
+/// <summary>
+/// Movement input handed to InputStateListeners: forward/backward and left/right rotation amounts.
+/// </summary>
+public class InputState {
+	public float moveForwardBackward;
+	public float rotateLeftRight;
+}
