@@ -12,6 +12,12 @@ public enum MoveMode {
     IceSkate,
     Sled,
     Balloon,
+    Walk = Default,
+    RUN = Default,
+    Idle = Default,
+    ThreeD = IceSkate,
+    TRAMPOLINE = Trampoline,
+    Jetpack = JetPack,
 }
 
  public interface IMoveModeUpdater {

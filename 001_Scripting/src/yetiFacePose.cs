@@ -9,5 +9,11 @@ public enum YetiFacePose {
 	Blow,
 	ZigZag,
 	Yawn,
-	EyesDown
+	EyesDown,
+	Open_Eyes,
+	Squint_Eyes,
+	Blink,
+	Worried,
+	Closed,
+	Normal = Default
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Invert.Common;
 using System.Collections;
 
 [RequireComponent(typeof(AudioSource))]

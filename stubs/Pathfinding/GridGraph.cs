@@ -167,7 +167,7 @@ namespace Pathfinding {
 		}
 	}
 
-	/** How a grid graph finds the height of its nodes and the obstacles on them, with the engine's physics */
+	/** How a grid graph finds the height of its nodes and the obstacles on them, with the engine's physics. Triggers are neither ground nor obstacles. */
 	[System.Serializable]
 	public class GraphCollision {
 		/** Whether nodes are tested for obstacles */
@@ -176,7 +176,7 @@ namespace Pathfinding {
 		public ColliderType type = ColliderType.Capsule;
 		/** Width of the tested shape, in cells */
 		public float diameter = 1f;
-		/** Height of the capsule or ray, in world units */
+		/** Length of the capsule (between its end spheres' centres) or of the ray, in world units */
 		public float height = 2f;
 		/** How far above the node the tested shape starts */
 		public float collisionOffset = 0f;
@@ -208,7 +208,7 @@ namespace Pathfinding {
 			walkable = true;
 			if (!heightCheck) return position;
 			RaycastHit hit;
-			if (Physics.Raycast(position + up*fromHeight, -up, out hit, fromHeight + 0.005f, heightMask)) {
+			if (Physics.Raycast(position + up*fromHeight, -up, out hit, fromHeight + 0.005f, heightMask, QueryTriggerInteraction.Ignore)) {
 				return hit.point;
 			}
 			walkable = !unwalkableWhenNoGround;
@@ -220,26 +220,19 @@ namespace Pathfinding {
 			if (!collisionCheck) return true;
 			Vector3 start = position + up*collisionOffset;
 			if (type == ColliderType.Sphere) {
-				return !Physics.CheckSphere(start, radius, mask);
+				return !Physics.CheckSphere(start, radius, mask, QueryTriggerInteraction.Ignore);
 			}
 			if (type == ColliderType.Ray) {
 				bool blocked = false;
 				if (rayDirection == RayDirection.Up || rayDirection == RayDirection.Both) {
-					blocked = Physics.Raycast(start, up, height, mask);
+					blocked = Physics.Raycast(start, up, height, mask, QueryTriggerInteraction.Ignore);
 				}
 				if (!blocked && (rayDirection == RayDirection.Down || rayDirection == RayDirection.Both)) {
-					blocked = Physics.Raycast(start + up*height, -up, height, mask);
+					blocked = Physics.Raycast(start + up*height, -up, height, mask, QueryTriggerInteraction.Ignore);
 				}
 				return !blocked;
 			}
-			// Capsule: spheres of the radius along the segment from start up to start + up*height,
-			// no further apart than the radius, cover the capsule around that segment.
-			int steps = 1;
-			if (radius > 0f) steps = Mathf.Max(1, Mathf.CeilToInt(height/radius));
-			for (int i = 0; i <= steps; i++) {
-				if (Physics.CheckSphere(start + up*(height*i/steps), radius, mask)) return false;
-			}
-			return true;
+			return !Physics.CheckCapsule(start, start + up*height, radius, mask, QueryTriggerInteraction.Ignore);
 		}
 	}
 }

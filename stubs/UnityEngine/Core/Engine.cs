@@ -46,7 +46,11 @@ namespace UnityEngine
         // Drops every object and timer and starts the clock again: a fresh player.
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray()) if (!go.destroyed) go.DestroyInternal();
+            bool throwing = ThrowScriptExceptions;
+            ThrowScriptExceptions = false;
+            foreach (GameObject go in gameObjects.ToArray())
+                if (!go.destroyed && go.transform.parentValue == null) DestroyNow(go);
+            ThrowScriptExceptions = throwing;
             gameObjects.Clear();
             behaviours.Clear();
             pendingDestroys.Clear();
@@ -62,6 +66,9 @@ namespace UnityEngine
         }
 
         public static event Action ResetHooks;
+
+        // Runs each frame after Update and coroutines, before LateUpdate: engine components (Animator, AudioSource) advance here.
+        public static event Action PreLateUpdate;
 
         internal static void Register(GameObject go)
         {
@@ -337,6 +344,7 @@ namespace UnityEngine
             RunInvokes();
             Coroutines.Resume(Coroutines.Phase.Update);
             RunStarts();
+            if (PreLateUpdate != null) PreLateUpdate();
             Broadcast("LateUpdate");
             Broadcast("OnGUI");
             Coroutines.Resume(Coroutines.Phase.EndOfFrame);

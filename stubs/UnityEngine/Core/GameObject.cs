@@ -105,12 +105,36 @@ namespace UnityEngine
                     }
                 }
             }
+            if (typeof(Transform).IsAssignableFrom(componentType) && transformValue != null)
+            {
+                if (componentType.IsInstanceOfType(transformValue)) return transformValue;
+                return ReplaceTransform(componentType);
+            }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.AttachTo(this);
             components.Add(c);
             if (lifecycle) Serialization.FillDefaults(c);
             if (lifecycle) Engine.OnComponentAdded(c);
             return c;
+        }
+
+        // Adding a RectTransform replaces the plain Transform, as in Unity.
+        Transform ReplaceTransform(Type type)
+        {
+            Transform old = transformValue;
+            Transform t = (Transform)Activator.CreateInstance(type, true);
+            t.AttachTo(this);
+            t.localPositionValue = old.localPositionValue;
+            t.localRotationValue = old.localRotationValue;
+            t.localScaleValue = old.localScaleValue;
+            t.parentValue = old.parentValue;
+            if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = t;
+            t.children = old.children;
+            foreach (Transform child in t.children) child.parentValue = t;
+            components[components.IndexOf(old)] = t;
+            transformValue = t;
+            old.DestroyInternal();
+            return t;
         }
 
         public T GetComponent<T>()

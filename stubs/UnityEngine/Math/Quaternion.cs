@@ -190,6 +190,7 @@ namespace UnityEngine
         {
             double d = degrees % 360.0;
             if (d < 0.0) d += 360.0;
+            if (d == 0.0) d = 0.0; // no negative zero
             float f = (float)d;
             if (f >= 360f) f = 0f;
             return f;
