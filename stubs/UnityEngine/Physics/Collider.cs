@@ -168,6 +168,42 @@ namespace UnityEngine
             }
         }
 
+        [NonSerialized] Rigidbody cachedBody;
+        [NonSerialized] int cachedBodyVersion = -1;
+        [NonSerialized] Transform[] bodyChain = new Transform[0];
+
+        // The nearest Rigidbody on this object or a parent, looked for again only when a Rigidbody was added, the
+        // one found was destroyed, or the collider moved to other parents.
+        internal Rigidbody CachedBody()
+        {
+            if (cachedBodyVersion == PhysicsWorld.bodiesVersion && (ReferenceEquals(cachedBody, null) || cachedBody != null) && SameParents())
+                return cachedBody;
+            cachedBody = null;
+            int n = 0;
+            for (Transform t = transform; t != null; t = t.parentValue)
+            {
+                n++;
+                if (ReferenceEquals(cachedBody, null))
+                {
+                    Rigidbody rb = t.gameObject.GetComponent<Rigidbody>();
+                    if (rb != null) cachedBody = rb;
+                }
+            }
+            if (bodyChain.Length != n) bodyChain = new Transform[n];
+            int i = 0;
+            for (Transform t = transform; t != null; t = t.parentValue) bodyChain[i++] = t;
+            cachedBodyVersion = PhysicsWorld.bodiesVersion;
+            return cachedBody;
+        }
+
+        bool SameParents()
+        {
+            int i = 0;
+            for (Transform t = transform; t != null; t = t.parentValue, i++)
+                if (i >= bodyChain.Length || !ReferenceEquals(bodyChain[i], t)) return false;
+            return i == bodyChain.Length;
+        }
+
         internal static bool Same(Vector3 a, Vector3 b)
         {
             return a.x == b.x && a.y == b.y && a.z == b.z;

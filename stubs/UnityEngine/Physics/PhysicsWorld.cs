@@ -65,6 +65,7 @@ namespace UnityEngine
         internal static void Register(Rigidbody b)
         {
             bodies.Add(b);
+            bodiesVersion++;
         }
 
         static void Reset()
@@ -101,14 +102,12 @@ namespace UnityEngine
 
         static int queriesSincePrune;
 
+        // Counts Rigidbodies made, so colliders know to look for their body again.
+        internal static int bodiesVersion;
+
         internal static Rigidbody BodyOf(Collider c)
         {
-            for (Transform t = c.transform; t != null; t = t.parent)
-            {
-                Rigidbody rb = t.gameObject.GetComponent<Rigidbody>();
-                if (rb != null) return rb;
-            }
-            return null;
+            return c.CachedBody();
         }
 
         // ---- collision matrix ----
@@ -285,8 +284,8 @@ namespace UnityEngine
             return result;
         }
 
-        // Pushes the round or box shape s out of every collider passing filter; gives the total push and the
-        // normals met (for CharacterController).
+        // Moves self's transform out of every collider passing filter that it overlaps; gives the total push and
+        // collects the normals met (CharacterController's overlap recovery).
         internal static Vector3 Depenetrate(Collider self, Predicate<Collider> filter, List<Vector3> normals)
         {
             Vector3 total = Vector3.zero;
@@ -391,7 +390,7 @@ namespace UnityEngine
         }
 
         // Keeps a fast body from passing through a static collider within one step: its round colliders are swept
-        // along the move, which stops at the first one met.
+        // along the move, and the part of the move that would go into the first surface met is taken away.
         static Vector3 Sweep(Rigidbody rb, List<Entry> own, List<Entry> statics, Vector3 move)
         {
             float dist = move.magnitude;
@@ -419,14 +418,27 @@ namespace UnityEngine
                 }
             }
             if (!hit) return move;
+            float dn = Vector3.Dot(d, normal);
+            if (dn >= 0f) return move;
+            // the part of the move past the surface, along its normal, is taken away: the body slides along it
             float into = Vector3.Dot(rb.velocityValue, normal);
-            if (into < 0f) rb.velocityValue = rb.FreezeLinear(rb.velocityValue - normal * into);
-            return d * Mathf.Max(0f, allowed - 1e-3f);
+            if (into < 0f) rb.velocityValue = rb.FreezeLinear(rb.velocityValue - AlongAllowed(rb, normal, into));
+            return move + AlongAllowed(rb, normal, (dist - allowed) * -dn);
         }
 
-        static void Push(Rigidbody rb, Vector3 delta)
+        // A change along the axes the body may move on whose component along n is amount (with no frozen axes,
+        // n * amount; with X and Z frozen on a slope, straight up by enough to leave it).
+        static Vector3 AlongAllowed(Rigidbody rb, Vector3 n, float amount)
         {
-            delta = rb.FreezeLinear(delta);
+            Vector3 u = rb.FreezeLinear(n);
+            float un = Vector3.Dot(u, n);
+            if (un < 0.05f) return Vector3.zero;
+            return u * (amount / un);
+        }
+
+        static void Push(Rigidbody rb, Vector3 n, float depth)
+        {
+            Vector3 delta = AlongAllowed(rb, n, depth);
             if (delta.sqrMagnitude > 0f) rb.transform.position += delta;
         }
 
@@ -480,7 +492,7 @@ namespace UnityEngine
             float friction, bounce;
             Surface(a, b, out friction, out bounce);
             float e = -vn > Physics.bounceThreshold ? bounce : 0f;
-            v -= n * (vn * (1f + e));
+            v -= AlongAllowed(rb, n, vn * (1f + e));
             if (friction > 0f)
             {
                 Vector3 vt = v - n * Vector3.Dot(v, n);
@@ -509,7 +521,7 @@ namespace UnityEngine
                             Vector3 n, p;
                             float depth;
                             if (!PhysicsGeometry.Contact(ref e.shape, ref o.shape, out n, out depth, out p) || depth <= 1e-5f) continue;
-                            Push(rb, n * depth);
+                            Push(rb, n, depth);
                             StopInto(rb, n, e.collider, o.collider);
                             e.Refresh();
                             moved = true;
@@ -526,8 +538,8 @@ namespace UnityEngine
                                 float depth;
                                 if (!PhysicsGeometry.Contact(ref e.shape, ref f.shape, out n, out depth, out p) || depth <= 1e-5f) continue;
                                 float ia = 1f / rb.mass, ib = 1f / other.mass, sum = ia + ib;
-                                Push(rb, n * (depth * ia / sum));
-                                Push(other, -n * (depth * ib / sum));
+                                Push(rb, n, depth * ia / sum);
+                                Push(other, -n, depth * ib / sum);
                                 float closing = Vector3.Dot(rb.velocityValue - other.velocityValue, n);
                                 if (closing < 0f)
                                 {

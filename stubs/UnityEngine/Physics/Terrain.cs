@@ -1,6 +1,6 @@
-// Stand-in for Unity's terrain, as physics and scripts see it: TerrainData (a heightmap with its size, and splat
-// alphamaps), Terrain (SampleHeight, activeTerrain) and TerrainCollider (the heightmap surface, solid below it, for
-// rays, sweeps and contacts). Each heightmap cell is two triangles, so SampleHeight and ray hits agree.
+// Stand-in for Unity's physics: the terrain as physics and scripts see it. TerrainData (a heightmap with its size, and
+// splat alphamaps), Terrain (SampleHeight, activeTerrain) and TerrainCollider (the heightmap surface, solid below it,
+// for rays, sweeps and contacts). Each heightmap cell is two triangles, so SampleHeight and ray hits agree.
 using System;
 using System.Collections.Generic;
 
