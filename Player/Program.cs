@@ -31,6 +31,9 @@ public static class Program
         int exceptions = 0;
         Debug.Logged += (type, text) => { if (type == LogType.Exception) exceptions++; };
         Scenes.FreshPlayer();
+        SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine(Stamp() + " scene loaded: " + scene.name);
+        CustomEvents.JumpBegin += (source, details) => Console.WriteLine(Stamp() + " JumpBegin");
+        CustomEvents.JumpEnd += (source, details) => Console.WriteLine(Stamp() + " JumpEnd");
         SceneManager.Load(Scenes.Boot);
         float nextReport = 1f;
         int next = 0;
@@ -138,16 +141,21 @@ public static class Program
         }
     }
 
+    static string Stamp()
+    {
+        return string.Format(CultureInfo.InvariantCulture, "[{0,5:0.00}s]", Time.time);
+    }
+
     static void Report()
     {
-        string line = string.Format(CultureInfo.InvariantCulture, "[{0,5:0.0}s] scene={1}", Time.time, SceneManager.GetActiveScene().name);
+        string line = Stamp() + " scene=" + SceneManager.GetActiveScene().name;
         PhysicalCharacterCameraRigController rig = UnityEngine.Object.FindObjectOfType<PhysicalCharacterCameraRigController>();
         if (rig != null)
         {
             Vector3 p = rig.characterTransform.position;
             Vector3 v = rig.characterRigidBody.velocity;
             line += string.Format(CultureInfo.InvariantCulture, " position=({0:0.00}, {1:0.00}, {2:0.00}) speed={3:0.00} onGround={4} moveMode={5} runBlend={6:0.00}",
-                p.x, p.y, p.z, new Vector3(v.x, 0, v.z).magnitude, rig.OnGround, rig.stackInputHandler.UpdateMoveMode(rig), rig.RunBlend);
+                p.x, p.y, p.z, new Vector3(v.x, 0, v.z).magnitude, rig.OnGround, rig.stackInputHandler.UpdateMoveMode(rig), rig.characterAnimator.GetFloat("RunBlend"));
         }
         Console.WriteLine(line);
     }

@@ -128,19 +128,20 @@ public static class Scenes
         body.tag = "Player";
         body.layer = LayerMask.NameToLayer("Player");
         body.transform.SetParent(root, false);
-        body.transform.position = position + Vector3.up;
+        body.transform.position = position;
         Rigidbody rigidbody = body.AddComponent<Rigidbody>();
         rigidbody.constraints = RigidbodyConstraints.FreezeRotation;
         rigidbody.mass = 1;
         CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
         capsule.radius = 0.5f;
         capsule.height = 2f;
+        capsule.center = Vector3.up;
         body.AddComponent<MeshRenderer>();
         rig.characterRigidBody = rigidbody;
         rig.characterCapsuleCollider = capsule;
         rig.characterTransform = body.transform;
 
-        Transform collisionOffset = Child("Collision Offset", body.transform, new Vector3(0, -1f, 0));
+        Transform collisionOffset = Child("Collision Offset", body.transform, Vector3.zero);
         Transform height = Child("Height", collisionOffset, Vector3.zero);
         GameObject model = new GameObject("Yeti");
         model.transform.SetParent(height, false);
@@ -170,13 +171,13 @@ public static class Scenes
         cameraObject.transform.position = position + new Vector3(0, 10, -10);
         rig.cameraObject = cameraObject.AddComponent<Camera>();
 
-        CharacterDefaultMoveHandler move = root.gameObject.AddComponent<CharacterDefaultMoveHandler>();
+        CharacterDefaultMoveHandler move = body.AddComponent<CharacterDefaultMoveHandler>();
         move.raycastLayerMask = Utils.worldRayCastMask | Utils.envObjectsRayCastMask;
         move.xFalloff = Linear();
         move.yFalloff = AnimationCurve.Linear(0, 1, 1, 1);
         move.xPostPowerRamp = Linear();
         move.yPostPowerRamp = Linear();
-        move.jumpAudioSource = root.gameObject.AddComponent<AudioSource>();
+        move.jumpAudioSource = body.AddComponent<AudioSource>();
         rig.characterDefaultMoveHandler = move;
         root.gameObject.AddComponent<CameraMoveHandler>();
 

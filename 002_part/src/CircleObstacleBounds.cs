@@ -364,7 +364,7 @@ public class CircleObstacleBounds : MonoBehaviour, INavigationBounds, ICircleNav
         {
             Vector3 destTan1, destTan2;
             TangentPoints(moveRequest.dest, NavSpacePosition, dist, out destTan1, out destTan2);
-            result2 = ClosestPoint(destTan1, destTan2, moveRequest.dest);
+            result2 = ClosestPoint(destTan1, destTan2, result1);
 
             // Pushed out by a second padding so the arc end is clearly outside the circle.
             result2 = ProjectOnToSphere(result2, dist + boundsPadding);
