@@ -154,8 +154,9 @@ public static class Program
         {
             Vector3 p = rig.characterTransform.position;
             Vector3 v = rig.characterRigidBody.velocity;
-            line += string.Format(CultureInfo.InvariantCulture, " position=({0:0.00}, {1:0.00}, {2:0.00}) speed={3:0.00} onGround={4} moveMode={5} runBlend={6:0.00}",
-                p.x, p.y, p.z, new Vector3(v.x, 0, v.z).magnitude, rig.OnGround, rig.stackInputHandler.UpdateMoveMode(rig), rig.characterAnimator.GetFloat("RunBlend"));
+            Vector3 c = rig.cameraObject.transform.position - p;
+            line += string.Format(CultureInfo.InvariantCulture, " position=({0:0.00}, {1:0.00}, {2:0.00}) speed={3:0.00} onGround={4} moveMode={5} runBlend={6:0.00} camera=({7:0.0}, {8:0.0}, {9:0.0})",
+                p.x, p.y, p.z, new Vector3(v.x, 0, v.z).magnitude, rig.OnGround, rig.stackInputHandler.UpdateMoveMode(rig), rig.characterAnimator.GetFloat("RunBlend"), c.x, c.y, c.z);
         }
         Console.WriteLine(line);
     }

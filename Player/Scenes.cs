@@ -183,7 +183,8 @@ public static class Scenes
 
         GameObject canvas = new GameObject("Canvas", typeof(Canvas));
         new GameObject("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();
-        LookAroundInputHandler look = UiObject<LookAroundInputHandler>("Look Around Background", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720));
+        PointerManager pointers = UiObject<PointerManager>("Pointer Background", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720));
+        LookAroundInputHandler look = pointers.gameObject.AddComponent<LookAroundInputHandler>();
         rig.lookAroundDragHandler = look;
 
         DPadJoystick dpad = UiObject<DPadJoystick>("DPad", canvas.transform, new Vector2(120, 120), new Vector2(200, 200));
@@ -217,8 +218,10 @@ public static class Scenes
         ui.hamburgerMenuPointerHandler = ui.hamburgerMenuBackground.AddComponent<HamburgerMenuPointerHandler>();
         ui.quitConfirmationPanel = UiObject<RectTransform>("Quit Confirmation Panel", canvas.transform, new Vector2(640, 360), new Vector2(400, 200)).gameObject;
         ui.screenshotObj = new GameObject("Screenshot");
-        ui.dpadButtonTutorialArrow = UiObject<TutorialArrow>("DPad Tutorial Arrow", canvas.transform, new Vector2(120, 260), new Vector2(60, 60));
-        ui.actionButtonTutorialArrow = UiObject<TutorialArrow>("Action Tutorial Arrow", canvas.transform, new Vector2(1180, 200), new Vector2(60, 60));
+        ui.dpadButtonTutorialArrow = UiObject<UnityEngine.UI.RawImage>("DPad Tutorial Arrow", canvas.transform, new Vector2(120, 260), new Vector2(60, 60)).gameObject.AddComponent<TutorialArrow>();
+        ui.actionButtonTutorialArrow = UiObject<UnityEngine.UI.RawImage>("Action Tutorial Arrow", canvas.transform, new Vector2(1180, 200), new Vector2(60, 60)).gameObject.AddComponent<TutorialArrow>();
+        ui.dpadButtonTutorialArrow.gameObject.SetActive(false);
+        ui.actionButtonTutorialArrow.gameObject.SetActive(false);
         rig.uiManager = ui;
 
         UiObject<Blackout>("Blackout", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720));
