@@ -35,8 +35,18 @@ public static class Scenes
             if (t.ContainsGenericParameters) continue;
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            if (t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
+            if (t.TypeInitializer != null) RunTypeInitializer(t.TypeInitializer);
         }
+    }
+
+    // The runtime runs a type initializer once: TypeInitializer.Invoke does nothing afterwards, a call from IL runs it again.
+    static void RunTypeInitializer(ConstructorInfo initializer)
+    {
+        System.Reflection.Emit.DynamicMethod call = new System.Reflection.Emit.DynamicMethod("Rerun", null, Type.EmptyTypes, initializer.Module, true);
+        System.Reflection.Emit.ILGenerator il = call.GetILGenerator();
+        il.Emit(System.Reflection.Emit.OpCodes.Call, initializer);
+        il.Emit(System.Reflection.Emit.OpCodes.Ret);
+        call.Invoke(null, null);
     }
 
     // The boot scene: the loading screen that starts the game, and the persistent game state.
@@ -109,7 +119,7 @@ public static class Scenes
     // The player rig as the everest scene holds it: the rig controller with its transforms, the character's
     // rigidbody, capsule and animator, the follow camera, the surface type providers, the default move handler,
     // the on-screen controls (which also read the keyboard: arrows/WASD, Space for action, LeftShift for the
-    // secondary action, Backspace for back), the look-around background, the global interfaces and the blackout.
+    // secondary action, Backspace for back), the look-around and tap background, the global interfaces and the blackout.
     public static PhysicalCharacterCameraRigController ComposeRig(Vector3 position)
     {
         GameObject globals = new GameObject("Global Interfaces");
@@ -185,6 +195,7 @@ public static class Scenes
         new GameObject("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();
         PointerManager pointers = UiObject<PointerManager>("Pointer Background", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720));
         LookAroundInputHandler look = pointers.gameObject.AddComponent<LookAroundInputHandler>();
+        UiObject<TapManager>("Tap Manager", pointers.transform, new Vector2(640, 360), new Vector2(1280, 720)).layerMask = Utils.tapableRayCastMask;
         rig.lookAroundDragHandler = look;
 
         DPadJoystick dpad = UiObject<DPadJoystick>("DPad", canvas.transform, new Vector2(120, 120), new Vector2(200, 200));
@@ -210,13 +221,22 @@ public static class Scenes
         ui.dPadJoystick = dpad;
 
         GameObject menu = UiObject<RectTransform>("Hamburger Menu Panel", canvas.transform, new Vector2(200, 360), new Vector2(400, 720)).gameObject;
-        UiObject<UnityEngine.UI.Scrollbar>("Scrollbar", menu.transform, new Vector2(390, 360), new Vector2(20, 720));
-        UiObject<UnityEngine.UI.Button>("Quit Button", menu.transform, new Vector2(200, 100), new Vector2(300, 60));
+        // The menu's drag handler scrolls the panel's list and slides the panel; the buttons' onClick calls are
+        // scene data (the quit button opens the confirmation, whose yes button quits and no button resumes).
+        ui.hamburgerMenuPointerHandler = menu.AddComponent<HamburgerMenuPointerHandler>();
+        ui.hamburgerMenuPointerHandler.scrollbar = UiObject<UnityEngine.UI.Scrollbar>("Scrollbar", menu.transform, new Vector2(390, 360), new Vector2(20, 720));
+        ui.hamburgerMenuPointerHandler.scrollRect = menu.AddComponent<UnityEngine.UI.ScrollRect>();
+        ui.hamburgerMenuPointerHandler.uiControlsManager = ui;
+        UiObject<UnityEngine.UI.Button>("Quit Button", menu.transform, new Vector2(200, 100), new Vector2(300, 60)).onClick.AddListener(delegate { ui.SendMessage("ShowQuitConfirmationPanel"); });
         ui.hamburgerMenuPanel = menu;
         ui.hamburgerMenuBackground = UiObject<UnityEngine.UI.Image>("Hamburger Menu Background", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720)).gameObject;
+        ui.hamburgerMenuBackground.AddComponent<HamburgerMenuBackgroundHandler>().uiControlsManager = ui;
         ui.hamburgerMenuButton = UiObject<UnityEngine.UI.Button>("Hamburger Menu Button", canvas.transform, new Vector2(40, 680), new Vector2(60, 60));
-        ui.hamburgerMenuPointerHandler = ui.hamburgerMenuBackground.AddComponent<HamburgerMenuPointerHandler>();
+        ui.hamburgerMenuButton.onClick.AddListener(ui.ShowHamburgerMenu);
         ui.quitConfirmationPanel = UiObject<RectTransform>("Quit Confirmation Panel", canvas.transform, new Vector2(640, 360), new Vector2(400, 200)).gameObject;
+        ui.quitConfirmationPanel.AddComponent<HideConfirmationBackgroundHandler>().uiControlsManager = ui;
+        UiObject<UnityEngine.UI.Button>("Quit Yes Button", ui.quitConfirmationPanel.transform, new Vector2(560, 320), new Vector2(120, 60)).onClick.AddListener(ui.QuitApp);
+        UiObject<UnityEngine.UI.Button>("Quit No Button", ui.quitConfirmationPanel.transform, new Vector2(720, 320), new Vector2(120, 60)).onClick.AddListener(ui.HideQuitConfirmationPanel);
         ui.screenshotObj = new GameObject("Screenshot");
         ui.dpadButtonTutorialArrow = UiObject<UnityEngine.UI.RawImage>("DPad Tutorial Arrow", canvas.transform, new Vector2(120, 260), new Vector2(60, 60)).gameObject.AddComponent<TutorialArrow>();
         ui.actionButtonTutorialArrow = UiObject<UnityEngine.UI.RawImage>("Action Tutorial Arrow", canvas.transform, new Vector2(1180, 200), new Vector2(60, 60)).gameObject.AddComponent<TutorialArrow>();
@@ -225,6 +245,13 @@ public static class Scenes
         rig.uiManager = ui;
 
         UiObject<Blackout>("Blackout", canvas.transform, new Vector2(640, 360), new Vector2(1280, 720));
+
+        // Walk to a target: the listener hands each lock-on to the nav handler (its own object, which it hides
+        // between lock-ons), planning round the obstacles the navigation world finds at its start.
+        CharacterLockonListener lockon = root.gameObject.AddComponent<CharacterLockonListener>();
+        lockon.navHandler = Child("Lock On Nav Handler", root, Vector3.zero).gameObject.AddComponent<CharacterLockOnNavHandler>();
+        lockon.navHandler.navWorld = new GameObject("Navigation World").AddComponent<NavigationWorld>();
+        lockon.navHandler.raycastLayerMask = move.raycastLayerMask;
 
         rigObject.SetActive(true);
         return rig;

@@ -698,7 +698,6 @@ public class NPCMover
 				
 			} else if (turning) {
 				// We are turning
-				Time.timeScale = 1.0f;
 				animator.SetBool ("Turning", true);
 				
 				// to determine whether we are turning left and right

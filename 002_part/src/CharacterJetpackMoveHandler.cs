@@ -12,7 +12,7 @@ public class CharacterJetpackMoveHandler : CharacterBaseMoveHandler, ITriggerRec
 
     /// <summary>
     /// Needle z angles in degrees for a full and an empty tank. UpdateAnimation starts from
-    /// fullAngle and adds (fullAngle - emptyAngle) times the used fraction.
+    /// fullAngle and moves toward emptyAngle by the used fraction.
     /// </summary>
     public float fullAngle = 260f;
     public float emptyAngle = 60f;
@@ -202,9 +202,9 @@ public class CharacterJetpackMoveHandler : CharacterBaseMoveHandler, ITriggerRec
         // Fraction of fuel used, from 0 to 1. With thrustTime 30 and 15 seconds left, percent is
         // 0.5.
         float percent = 1f - Mathf.Clamp01(thrustTimeLeft / thrustTime);
-        // With the defaults the needle goes from 260 when full to 260 + 200 × percent, so an empty
-        // tank reads 460, which is the same as 100.
-        rot.z = (fullAngle + ((fullAngle - emptyAngle) * percent));
+        // With the defaults the needle goes from 260 when full to 260 - 200 × percent, so an empty
+        // tank reads 60.
+        rot.z = (fullAngle + ((emptyAngle - fullAngle) * percent));
         needleTransform.rotation = Quaternion.Euler(rot);
     }
 

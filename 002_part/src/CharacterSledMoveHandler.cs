@@ -133,9 +133,9 @@ public class CharacterSledMoveHandler : CharacterBaseMoveHandler, ITriggerReceiv
         rideTime += Time.deltaTime;
         rideTime = Mathf.Clamp(rideTime, 0.0f, minRideTime);
 
-        // The part of gravity along the slope, reversed, points downhill; its size grows with the
+        // The part of gravity along the slope points downhill; its size grows with the
         // slope and is zero on flat ground.
-        Vector3 moveForce = -Vector3.Project(Vector3.down, groundNormal) * maxMoveForce;
+        Vector3 moveForce = Vector3.ProjectOnPlane(Vector3.down, groundNormal) * maxMoveForce;
         Vector3 downForce = Vector3.down * maxDownForce;
 
         if (colliderOffGround) {

@@ -16,17 +16,23 @@ public class EverestCeilingCollider : CeilingColliderBase
 	private void OnEnable() {
 		CustomEvents.JetPackLaunchDone += CustomEvents_JetPackLaunchDone;
 		CustomEvents.JetPackExitStarted += CustomEvents_JetPackExit;
+		CustomEvents.PlayerHangGliderJumpDone += CustomEvents_PlayerHangGliderJumpDone;
+		CustomEvents.PlayerHangGliderCanStartFalling += CustomEvents_PlayerHangGliderCanStartFalling;
+		CustomEvents.PlayerHangGliderStopColliding += CustomEvents_PlayerHangGliderStopColliding;
 		
 	}
 	
 	private void OnDisable() {
 		CustomEvents.JetPackLaunchDone -= CustomEvents_JetPackLaunchDone;
 		CustomEvents.JetPackExitStarted -= CustomEvents_JetPackExit;
+		CustomEvents.PlayerHangGliderJumpDone -= CustomEvents_PlayerHangGliderJumpDone;
+		CustomEvents.PlayerHangGliderCanStartFalling -= CustomEvents_PlayerHangGliderCanStartFalling;
+		CustomEvents.PlayerHangGliderStopColliding -= CustomEvents_PlayerHangGliderStopColliding;
 	}
 	
 	private void CustomEvents_JetPackLaunchDone (GameObject player)
 	{
-		// Collider is only active between jetpack launch completion and jetpack exit.
+		// Collider is only active between jetpack launch completion and jetpack exit, and while gliding.
 		ceilingCollider.enabled = true;
 	}
 

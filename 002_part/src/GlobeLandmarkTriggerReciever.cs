@@ -14,7 +14,7 @@ public class GlobeLandmarkTriggerReciever : MonoBehaviour, ITriggerReceiver
 		Debug.Log ("GlobleLandMark Trigger Reciever");
 		CustomEvents.FireLockOn(gameObject, new LockTarget(transform, true, false, null, false, true));
 
-		Utils.ScaleOverTimeCoroutine(GlobalInterfaces.Instance.CharacterUpdateContext.CharacterTransform, new EaseInController(1.0f, 0.0f, EasingType.Back), 1f);
+		StartCoroutine(Utils.ScaleOverTimeCoroutine(GlobalInterfaces.Instance.CharacterUpdateContext.CharacterTransform, new EaseInController(1.0f, 0.0f, EasingType.Back), 1f));
 
 		CustomEvents.FireLevelLoadRequest(levelToLoad, false, false, 0.0f);
 	}

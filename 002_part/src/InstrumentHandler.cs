@@ -164,6 +164,7 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
                 if (audioPlayTrigger == AudioPlayTrigger.AfterLockOnComplete)
                 {
                     audioSource.Play();
+                    activated = false;
                 }
                 else if (audioPlayTrigger == AudioPlayTrigger.TimeDelay)
                 {
@@ -236,12 +237,14 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
 
     void CustomEvents_InstrumentDone(GameObject player)
     {
-        // Releases handlers only if they were pushed in LockOnComplete; playing itself stays true.
+        // Releases handlers and the muted background only if they were taken in LockOnComplete;
+        // playing itself stays true.
         if (playing)
         {
             inputStack.StopHandling(this as IActionButtonHandler);
             inputStack.StopHandling(this as IInputStateUpdater);
             inputStack.StopHandling(this as IRigidBodyUpdater);
+            SoundManagerBase.Instance.setBackgroundSounds(true);
         }
         if (enableDurningPlaying != null)
         {

@@ -73,7 +73,7 @@ public class MammothScript : MonoBehaviour
 		if(characterController)
 		{
 			// SimpleMove expects a speed and applies deltaTime itself.
-			characterController.SimpleMove(finalMovement);
+			characterController.SimpleMove(directionAwayFromPlayerN * curSpeed);
 			transform.rotation = Quaternion.LookRotation(-directionAwayFromPlayerN,Vector3.up);
 		}
 

@@ -144,8 +144,8 @@ public class MouseRotateBehavior2d : MonoBehaviour {
 			RaycastHit hitDown;
 			RaycastHit hitUp;
 			
-			bool touchHitDown = Physics.Raycast(rayDown, out hitDown,(float)rayCastMask);
-			bool touchHitUp = Physics.Raycast(rayUp, out hitUp,(float)rayCastMask);
+			bool touchHitDown = Physics.Raycast(rayDown, out hitDown,Mathf.Infinity,rayCastMask);
+			bool touchHitUp = Physics.Raycast(rayUp, out hitUp,Mathf.Infinity,rayCastMask);
 			// Rotates only when both rays hit; otherwise the previous axis and velocity are kept.
 			if(touchHitDown==true && touchHitUp==true)
 			{

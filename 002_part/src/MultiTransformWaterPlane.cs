@@ -60,6 +60,7 @@ public class MultiTransformWaterPlane : MonoBehaviour
         // change of bone this frame leaves the transform alone.
         if (currentClosesBoneIndex != indexOfClosestPoint)
         {
+            currentClosesBoneIndex = indexOfClosestPoint;
         }
         else
         {

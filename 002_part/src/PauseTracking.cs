@@ -60,6 +60,7 @@ public class PauseTracking : MonoBehaviour {
 
 	void OnApplicationQuit() {
 		Debug.Log("OnApplicationQuit()");
+		EndTimeTracking();
 	}
 
 }

@@ -329,6 +329,7 @@ public class PhysicalCharacterCameraRigController : MonoBehaviour, ICharacterUpd
         // offset at its local origin.
         characterCollisionOffset.localPosition = Vector3.up * characterSurfaceOffset * characterHeightOffsetBlend;
         characterCollisionOffset.localEulerAngles = characterRollPitchYaw;
+        characterHeightTransform.localPosition = stackInputHandler.UpdateCharacterHeight(this);
     }
 
     void UpdateInput() {

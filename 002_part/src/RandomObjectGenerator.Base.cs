@@ -82,9 +82,6 @@ public class RandomObjectGeneratorBase
                 if(adder >= randVal)
                 {
                     pixelIndex = p;
-                    // The sum shrinks with each removal so later draws stay in the remaining
-                    // weight.
-                    probabilityMassSum -= pixel.intensity; // Have to subtract since we're removing efficiently at (Theta_1) O(1)
                     break;
                 }
             }
@@ -140,6 +137,9 @@ public class RandomObjectGeneratorBase
                 instance.transform.localScale = new Vector3(1f, 1f, 1f);
 
                 // Delete older (only 1 allowed per spot)
+                // The sum shrinks with each removal so later draws stay in the remaining
+                // weight.
+                probabilityMassSum -= sample.intensity; // Have to subtract since we're removing efficiently at (Theta_1) O(1)
                 pixels.RemoveAt(pixelIndex);
             }
             else

@@ -96,10 +96,8 @@ public class RaycastMover : MonoBehaviour
 
             // normalize this up (which is the average normals of the raycasts to the ground
             up.Normalize();
+            transform.position = rayHitInfo.point;
         }
-        
-        // Runs even on a miss, when rayHitInfo holds whatever the last successful cast left there.
-        transform.position = rayHitInfo.point;
     }
 
     void UpdatePositionAndOrientation()

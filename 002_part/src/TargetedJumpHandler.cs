@@ -22,6 +22,7 @@ public class TargetedJumpHandler : MonoBehaviour, IInputStateUpdater, ITargetPos
 
 	void Start () {
 		context = GlobalInterfaces.Instance.CharacterUpdateContext;
+		SetInputStack(GlobalInterfaces.Instance.InputStack);
 	}
 
 	void OnEnable () {

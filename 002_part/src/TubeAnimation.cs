@@ -28,6 +28,7 @@ public class TubeAnimation : MonoBehaviour {
 		// Matches by reference, so only this instance's downTubeAnimation triggers the load.
 		if ( complete == downTubeAnimation ) {
 			CustomEvents.FireLevelLoadRequest(GameState.PhotosphereLevel, true, false, 0f);
+			meshAnimator.AnimationComplete -= meshAnimator_AnimationComplete;
 		}
 	}
 

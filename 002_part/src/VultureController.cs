@@ -150,9 +150,8 @@ public class VultureController : MonoBehaviour {
         Vector3 vector = targetPosition - transform.position;
         Quaternion target = Quaternion.LookRotation(-vector.normalized, Vector3.up);
 
-        // Uses the target's absolute yaw as the remaining angle, capped per frame at angularSpeed
-        // degrees.
-        float angleDiff = target.eulerAngles.y;
+        // The angle still to turn, capped per frame at angularSpeed degrees.
+        float angleDiff = Quaternion.Angle(transform.rotation, target);
         float ratio = 1;
         if (angleDiff > angularSpeed)
         {

@@ -249,7 +249,8 @@ namespace UnityEngine
                     }
                     c.DestroyInternal();
                 }
-                if (go.transform.parentValue != null) go.transform.parentValue.children.Remove(go.transform);
+                // By reference: the transform already counts as destroyed, so Equals no longer matches it.
+                if (go.transform.parentValue != null) go.transform.parentValue.children.RemoveAll(t => ReferenceEquals(t, go.transform));
                 go.DestroyInternal();
                 gameObjects.Remove(go);
                 return;

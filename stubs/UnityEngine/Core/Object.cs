@@ -56,7 +56,8 @@ namespace UnityEngine
         {
             Object o = other as Object;
             if (ReferenceEquals(other, null)) return IsNull(this);
-            return o != null && this == o;
+            // As in Unity, two destroyed objects compare equal (so a destroyed child still leaves its parent's list).
+            return !ReferenceEquals(o, null) && this == o;
         }
 
         public override int GetHashCode()
