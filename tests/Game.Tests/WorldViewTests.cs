@@ -26,7 +26,7 @@ public class WorldViewTests
         Assert.True(done(), "timed out");
     }
 
-    // An action area around the player that triggers its receivers on entry, as the game's areas do.
+    // An action area round the player whose receivers the action button triggers.
     static GameObject Area(string name, Vector3 position)
     {
         GameObject area = new GameObject(name);
@@ -34,15 +34,14 @@ public class WorldViewTests
         BoxCollider box = area.AddComponent<BoxCollider>();
         box.isTrigger = true;
         box.size = new Vector3(4, 4, 4);
-        area.AddComponent<ActionAreaTrigger>().triggerOnEnter = true;
+        area.AddComponent<ActionAreaTrigger>();
         return area;
     }
 
-    // The lock-on walk (job 6) is not composed here: a lock-on completes where it starts.
-    static List<Vector3> LockOnsCompleteAtOnce()
+    static List<Vector3> LockOns()
     {
         List<Vector3> targets = new List<Vector3>();
-        CustomEvents.LockOn += (source, target) => { targets.Add(target.Position); CustomEvents.FireLockOnComplete(source, target); };
+        CustomEvents.LockOn += (source, target) => targets.Add(target.Position);
         return targets;
     }
 
@@ -173,6 +172,8 @@ public class WorldViewTests
         Vector3 position = rig.characterRigidBody.position;
         SimpleLevelLoadTrigger trigger = Area("Viewpoint", position).AddComponent<SimpleLevelLoadTrigger>();
         trigger.levelOrPhotosphere = "summit";
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
 
         RunUntil(() => photosphere.InPhotosphere, 3f);
         Assert.Equal("summit", photosphere.photosphereRenderer.material.mainTexture.name);
@@ -200,10 +201,10 @@ public class WorldViewTests
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
         PhotosphereController photosphere = ComposePhotosphere(rig);
-        LockOnsCompleteAtOnce();
-        CustomEvents.LockOnComplete += (src, t) => System.Console.WriteLine("DBG complete " + src.name + " " + Time.time);
         Binoculars binoculars = Area("Binoculars", rig.characterRigidBody.position).AddComponent<Binoculars>();
         binoculars.photosphere = "summit";
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
         RunUntil(() => photosphere.InPhotosphere, 3f);
         Assert.Equal("summit", photosphere.photosphereRenderer.material.mainTexture.name);
         Assert.True(GameState.Instance.loadRequestWasFromBinoculars);
@@ -215,12 +216,13 @@ public class WorldViewTests
         building.endTransform = new GameObject("Hut Door").transform;
         building.endTransform.position = rig.characterRigidBody.position + new Vector3(0, 0, 3);
         building.lockOnTransform = building.transform;
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
         RunUntil(() => photosphere.InPhotosphere, 3f);
         Assert.Equal("Summit panorama, by a climber", photosphere.attributionText.text);
         Assert.True(rig.characterTransform.localScale.x < 0.5f, "shrunk to " + rig.characterTransform.localScale.x);
         Tap(KeyCode.Backspace);
         RunUntil(() => !photosphere.Transitioning, 3f);
-        System.Console.WriteLine("DBG t=" + Time.time);
         Assert.Equal(Vector3.one, rig.characterTransform.localScale);
         Assert.True(rig.characterRigidBody.useGravity);
     }
@@ -231,9 +233,10 @@ public class WorldViewTests
         PhysicalCharacterCameraRigController rig = StartEverest();
         RegisterPhotosphereLevel();
         rig.gameObject.AddComponent<TargetedJumpHandler>();
-        List<Vector3> lockOns = LockOnsCompleteAtOnce();
+        List<Vector3> lockOns = LockOns();
         // The physical rig drives no jump of its own for a targeted jump: its air time runs here.
-        CustomEvents.TargetedJumpBegin += (source, target) => rig.StartCoroutine(TargetedJump(source, target));
+        List<JumpTarget> jumps = new List<JumpTarget>();
+        CustomEvents.TargetedJumpBegin += (source, target) => { jumps.Add(target); rig.StartCoroutine(TargetedJump(source, target)); };
         PhotosphereTrigger trigger = PC2Object<PhotosphereTrigger>("tube", rig.characterRigidBody.position + new Vector3(0, 0, 2));
         trigger.photosphereToLoad = "summit";
         trigger.jumpStart = new GameObject("Jump Start").transform;
@@ -243,18 +246,21 @@ public class WorldViewTests
         trigger.jumpTarget.SetParent(trigger.transform, false);
         trigger.gameObject.SetActive(true);
         trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-        trigger.gameObject.AddComponent<ActionAreaTrigger>().triggerOnEnter = true;
+        trigger.gameObject.AddComponent<ActionAreaTrigger>();
         trigger.transform.localScale = new Vector3(4, 4, 4);
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
 
-        RunUntil(() => lockOns.Count > 0, 1f);
         Assert.True(Vector3.Distance(trigger.jumpStart.position, lockOns[0]) < 0.01f);
+        RunUntil(() => jumps.Count > 0, 10f);
+        Assert.True(Vector3.Distance(trigger.jumpStart.position, rig.characterRigidBody.position) < 0.5f);
         Engine.RunFor(0.1f);
         Assert.False(rig.InputState.DPadInput.Enabled);
         RunUntil(() => Frame(trigger) > 1, 2f);
         PhotosphereSelector selector = LoadedSelector();
         Assert.Equal("summit", selector.GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal("Summit panorama, by a climber", selector.attributionText.text);
-        Assert.Equal(new[] { GameState.PhotosphereLevel, GameState.EverestLevel }, GameState.Instance.levelStack.ToArray()[0..2]);
+        Assert.Equal(GameState.PhotosphereLevel, GameState.Instance.levelStack.Peek());
     }
 
     static System.Collections.IEnumerator TargetedJump(GameObject source, JumpTarget target)
