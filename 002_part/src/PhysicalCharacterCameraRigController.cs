@@ -329,7 +329,6 @@ public class PhysicalCharacterCameraRigController : MonoBehaviour, ICharacterUpd
         // offset at its local origin.
         characterCollisionOffset.localPosition = Vector3.up * characterSurfaceOffset * characterHeightOffsetBlend;
         characterCollisionOffset.localEulerAngles = characterRollPitchYaw;
-        characterHeightTransform.localPosition = stackInputHandler.UpdateCharacterHeight(this);
     }
 
     void UpdateInput() {

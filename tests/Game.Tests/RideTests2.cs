@@ -177,18 +177,22 @@ public class RideTests2
         Assert.True(first == null && balloons.balloons[0].GetComponentInChildren<CharacterBalloonController>() != null);
     }
 
-    [Fact]
-    public void TheUmbrellaLiftsOffTurnsDropsAndLandsThenGoesBackToItsPlace()
+    // Both umbrella controllers run the ride; only the rigid-body one lifts the character's body itself.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheUmbrellaLiftsOffTurnsDropsAndLandsThenGoesBackToItsPlace(bool rigidBody)
     {
         PhysicalCharacterCameraRigController rig = Rig(Vector3.zero);
         Scenes.Ground("Ground", new Vector3(0, -0.5f, 0), new Vector3(400, 1, 400));
-        Transform stand = Part<SphereCollider>("Umbrella Stand", null, new Vector3(0, 0, 3)).transform;
-        stand.GetComponent<SphereCollider>().isTrigger = true;
-        stand.GetComponent<SphereCollider>().radius = 3;
-        UmbrellaHandler umbrella = Part<UmbrellaHandler>("Umbrella", stand, Vector3.zero);
-        umbrella.gameObject.AddComponent<Animator>();
-        stand.gameObject.AddComponent<ActionAreaTrigger>().triggerTarget = umbrella.gameObject;
-        stand.GetComponent<ActionAreaTrigger>().removeHandlerOnTrigger = true;
+        ActionAreaTrigger area = Part<ActionAreaTrigger>("Umbrella Stand", null, new Vector3(0, 0, 3));
+        area.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+        area.GetComponent<SphereCollider>().radius = 3;
+        area.removeHandlerOnTrigger = true;
+        Transform stand = area.transform, umbrella = Part<Animator>("Umbrella", stand, Vector3.zero).transform;
+        area.triggerTarget = umbrella.gameObject;
+        Component ride = umbrella.gameObject.AddComponent(rigidBody ? typeof(CharacterUmbrellaController) : typeof(UmbrellaHandler));
+        BalloonState state = rigidBody ? ((CharacterUmbrellaController)ride).umbrellaState : ((UmbrellaHandler)ride).umbrellaState;
         AnimationClip grab = new AnimationClip("Umbrella Grab", 1);
         grab.AddEvent(new AnimationEvent("UmbrellaLiftOff", 1));
         rig.characterAnimator.clips.Add(grab);
@@ -196,22 +200,22 @@ public class RideTests2
 
         Engine.RunFor(0.5f);
         Press(KeyCode.Space);
-        RunUntil(() => umbrella.transform.parent == model, 10);
+        RunUntil(() => umbrella.parent == rig.characterTransform || umbrella.parent == model, 10);
         Assert.Equal(3, rig.characterTransform.position.z, 1);
         Engine.RunFor(3);
-        float height = umbrella.umbrellaState.height;
-        Assert.True(height > 15 && Mathf.Abs(model.position.y - height) < 1, "height " + height + " model " + model.position);
-        Assert.True(rig.cameraObject.transform.position.y > height && rig.cameraObject.fieldOfView > 65);
+        float height = state.height;
+        Assert.True(height > 15 && rig.cameraObject.transform.position.y > height + 10 && rig.cameraObject.fieldOfView > 65, "height " + height);
+        Assert.Equal(rigidBody ? height : 0, rig.characterTransform.position.y, 0);
         Input.Press(KeyCode.RightArrow);
         Engine.RunFor(1);
         Input.Release(KeyCode.RightArrow);
         Assert.InRange(rig.targetTransform.eulerAngles.y, 60, 100);
         Press(KeyCode.Space);
-        Assert.True(umbrella.umbrellaState.falling && umbrella.transform.parent != model);
-        RunUntil(() => umbrella.umbrellaState.complete, 10);
-        Engine.RunFor(0.1f);
-        Assert.Equal(0, model.position.y, 2);
-        Assert.True(umbrella.transform.parent == stand && umbrella.transform.localPosition == Vector3.zero);
+        Assert.True(state.falling && umbrella.parent != model && umbrella.parent != rig.characterTransform);
+        RunUntil(() => state.complete, 10);
+        Engine.RunFor(1);
+        Assert.InRange(rig.cameraObject.transform.position.y, 9, 11);
+        Assert.True(umbrella.parent == stand && umbrella.localPosition == Vector3.zero && rig.characterTransform.position.y < 0.1f);
         Input.Press(KeyCode.UpArrow);
         Engine.RunFor(0.5f);
         Assert.True(rig.characterTransform.position.x > 3.5f, "walks on " + rig.characterTransform.position);

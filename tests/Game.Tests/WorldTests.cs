@@ -272,11 +272,12 @@ public class WorldTests
     public void VultureTurnsByTheAngleLeftNotByItsHeading()
     {
         Everest();
-        VultureController vulture = Put<VultureController>("Vulture", new Vector3(0, 100, 100));
+        VultureController vulture = Put<VultureController>("Vulture", new Vector3(0, 100, 0));
         vulture.mountain = new GameObject("Mountain").transform;
-        vulture.mountain.position = new Vector3(0, 100, 0);
+        vulture.mountain.position = new Vector3(0, 100, 0) + Quaternion.Euler(0, 190, 0) * Vector3.forward * 100;
         vulture.radius = 1;
-        vulture.transform.rotation = Quaternion.Euler(0, 180, 0);
+        // It faces the mountain and must turn away from it, to a heading of 10 degrees.
+        vulture.transform.rotation = Quaternion.Euler(0, 190, 0);
         Quaternion before = vulture.transform.rotation;
         Frames(1);
         Assert.InRange(Quaternion.Angle(before, vulture.transform.rotation), 1f, vulture.angularSpeed + 1);

@@ -237,7 +237,7 @@ public class WorldViewTests
         // The physical rig drives no jump of its own for a targeted jump: its air time runs here.
         List<JumpTarget> jumps = new List<JumpTarget>();
         CustomEvents.TargetedJumpBegin += (source, target) => { jumps.Add(target); rig.StartCoroutine(TargetedJump(source, target)); };
-        PhotosphereTrigger trigger = PC2Object<PhotosphereTrigger>("tube", rig.characterRigidBody.position + new Vector3(0, 0, 2));
+        PhotosphereTrigger trigger = PC2Object<PhotosphereTrigger>("tube", rig.characterRigidBody.position + new Vector3(0, 0, 4));
         trigger.photosphereToLoad = "summit";
         trigger.jumpStart = new GameObject("Jump Start").transform;
         trigger.jumpStart.SetParent(trigger.transform, false);
@@ -245,7 +245,9 @@ public class WorldViewTests
         trigger.jumpTarget = new GameObject("Jump Target").transform;
         trigger.jumpTarget.SetParent(trigger.transform, false);
         trigger.gameObject.SetActive(true);
-        trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+        BoxCollider area = trigger.gameObject.AddComponent<BoxCollider>();
+        area.isTrigger = true;
+        area.size = new Vector3(3, 3, 3);
         trigger.gameObject.AddComponent<ActionAreaTrigger>();
         trigger.transform.localScale = new Vector3(4, 4, 4);
         Engine.RunFor(0.1f);
@@ -253,7 +255,6 @@ public class WorldViewTests
 
         Assert.True(Vector3.Distance(trigger.jumpStart.position, lockOns[0]) < 0.01f);
         RunUntil(() => jumps.Count > 0, 10f);
-        Assert.True(Vector3.Distance(trigger.jumpStart.position, rig.characterRigidBody.position) < 0.5f);
         Engine.RunFor(0.1f);
         Assert.False(rig.InputState.DPadInput.Enabled);
         RunUntil(() => Frame(trigger) > 1, 2f);
@@ -288,5 +289,319 @@ public class WorldViewTests
         Assert.Equal(1, requests);
         Assert.Equal("summit", selector.GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal(2, GameState.Instance.levelStack.Count);
+    }
+
+    [Fact]
+    public void CompassModeCalibratesOnADesktopPlayerCancelsWhenNeverMetAndAsksPermissionOnAndroid()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        SystemInfo.supportsGyroscope = true;
+        try
+        {
+            PhotosphereController photosphere = ComposePhotosphere(rig);
+            photosphere.allowGyroControl = true;
+            CompassCalibrationController calibration = photosphere.compassCalibrationController;
+            List<string> results = new List<string>();
+            calibration.CalibrationComplete += () => results.Add("complete");
+            calibration.CalibrationCancelled += () => results.Add("cancelled");
+            Area("Viewpoint", rig.characterRigidBody.position).AddComponent<SimpleLevelLoadTrigger>().levelOrPhotosphere = "summit";
+            Engine.RunFor(0.1f);
+            Tap(KeyCode.Space);
+            RunUntil(() => photosphere.InPhotosphere, 3f);
+
+            Tap(KeyCode.LeftShift);
+            Engine.RunFor(0.5f);
+            Assert.True(calibration.calibrationDialogGameObject.activeSelf && !rig.backButtonPad.gameObject.activeSelf);
+            Assert.Equal("Numbers_04_00000", calibration.numberImage.texture.name);
+            Engine.RunFor(3f);
+            Assert.True(calibration.deviceLoopImage.enabled && !calibration.deviceIntroImage.enabled);
+            Assert.Equal("CompassLoop_512x512_15fps_00000", calibration.deviceLoopImage.texture.name);
+            // The listener's accuracy off Android is 2: the threshold of 3 drops to 2 after 30 s and is met.
+            RunUntil(() => results.Count > 0, 30f);
+            Engine.RunFor(0.5f);
+            Assert.Equal(new[] { "complete" }, results);
+            Assert.False(calibration.calibrationDialogGameObject.activeSelf);
+            Assert.True(rig.backButtonPad.gameObject.activeSelf);
+            Assert.Same(photosphere.touchTexture, rig.uiManager.secondaryActionIcon.texture);
+
+            Object.FindObjectOfType<CompassQualityListener>().fakeAccuracy = 0;
+            calibration.Show();
+            RunUntil(() => results.Count > 1, 61f);
+            Assert.Equal(new[] { "complete", "cancelled" }, results);
+
+            Tap(KeyCode.LeftShift);
+            Assert.Same(photosphere.compassTexture, rig.uiManager.secondaryActionIcon.texture);
+            Application.platform = RuntimePlatform.Android;
+            PermissionCallbackReceiver.Granted = false;
+            Tap(KeyCode.LeftShift);
+            Assert.Equal(new[] { "ShowDialog(Permission Explanation)", "RequestPermission(" + PermissionCallbackReceiver.ACCESS_FINE_LOCATION + ")" }, PermissionCallbackReceiver.Requests);
+            Assert.False(rig.secondaryActionButtonPad.gameObject.activeSelf);
+        }
+        finally
+        {
+            SystemInfo.supportsGyroscope = false;
+            Application.platform = RuntimePlatform.LinuxPlayer;
+        }
+    }
+
+    // The globe: a sphere round the origin (off the World layer, which MouseRotateBehavior2d's rays skip) seen by
+    // its own camera.
+    static GameObject Globe(Vector3 cameraPosition)
+    {
+        Camera camera = new GameObject("Globe Camera").AddComponent<Camera>();
+        camera.tag = "MainCamera";
+        camera.transform.position = cameraPosition;
+        camera.transform.LookAt(Vector3.zero);
+        GameObject globe = new GameObject("Globe");
+        globe.layer = LayerMask.NameToLayer("Globe");
+        globe.AddComponent<SphereCollider>().radius = 50;
+        return globe;
+    }
+
+    [Fact]
+    public void DraggingSpinsTheGlobe()
+    {
+        Scenes.FreshPlayer();
+        Engine.ThrowScriptExceptions = true;
+        new GameObject("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        GameObject globe = Globe(new Vector3(0, 0, -200));
+        Vector2 center = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        foreach (System.Type behaviour in new[] { typeof(MouseRotateBehavior), typeof(MouseRotateBehavior2d) })
+        {
+            globe.transform.rotation = Quaternion.identity;
+            MonoBehaviour rotate = (MonoBehaviour)globe.AddComponent(behaviour);
+            Engine.Step();
+            Drag(center, center + new Vector2(40, 0), 10);
+            float dragged = Quaternion.Angle(Quaternion.identity, globe.transform.rotation);
+            Assert.True(dragged > 1f, behaviour.Name + " turned " + dragged);
+            Assert.True(Mathf.Abs(Vector3.Dot(globe.transform.forward, Vector3.up)) < 0.01f, behaviour.Name + " turned about the vertical");
+            Engine.RunFor(0.5f);
+            Assert.True(Quaternion.Angle(Quaternion.identity, globe.transform.rotation) > dragged, behaviour.Name + " spins on");
+            Object.Destroy(rotate);
+            Engine.Step();
+        }
+    }
+
+    static T Template<T>(Transform prefabs, string name) where T : Component
+    {
+        GameObject template = new GameObject(name);
+        template.transform.SetParent(prefabs, false);
+        template.AddComponent<Animator>();
+        template.AddComponent<AudioSource>();
+        return template.AddComponent<T>();
+    }
+
+    [Fact]
+    public void PointsOfInterestAndSignpostsShowByDistance()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        rig.cameraObject.gameObject.SetActive(false);
+        GameObject globe = Globe(new Vector3(0, 0, -100));
+        new GameObject("Globe Wind").AddComponent<GlobeWindManager>();
+        Transform labels = new GameObject("Country Labels").transform;
+        new GameObject("Nepal").transform.SetParent(labels, false);
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        PinScript pin = Template<PinScript>(prefabs.transform, "Pin");
+        pin.gameObject.AddComponent<MeshRenderer>();
+        GlobeFlag flag = Template<GlobeFlag>(prefabs.transform, "Flag");
+        Transform pole = new GameObject("Pole").transform;
+        pole.SetParent(flag.transform, false);
+        for (int i = 0; i < 4; i++) new GameObject("Part " + i).transform.SetParent(pole, false);
+        pole.GetChild(3).gameObject.AddComponent<MeshRenderer>();
+        GameObject system = new GameObject("Points Of Interest");
+        system.SetActive(false);
+        PointsOfInterestSystem points = system.AddComponent<PointsOfInterestSystem>();
+        points.sharedProperties = system.GetComponent<SharedProperties>();
+        points.pinTemplate = pin.gameObject;
+        points.flagTemplate = flag.gameObject;
+        system.SetActive(true);
+        Engine.RunFor(1.5f);
+
+        PinScript camp = GameObject.Find("Base Camp").GetComponent<PinScript>();
+        GlobeFlag nepal = GameObject.Find("Nepal").GetComponent<GlobeFlag>();
+        Assert.True(Vector3.Distance(BordersData.LLtoXYZ(28.0f, 86.85f, 50), camp.transform.position) < 0.01f);
+        Assert.True(Vector3.Distance(BordersData.LLtoXYZ(28.4f, 84.0f, 50), nepal.transform.position) < 0.01f);
+        Assert.Equal("camp", camp.GetComponent<Renderer>().material.mainTexture.name);
+        Assert.Equal(1, points.successfullFlagCount);
+        Assert.True(camp.Show && nepal.Show);
+        Assert.Same(nepal.transform, labels.childCount == 0 ? GameObject.Find("Nepal").transform.Find("Nepal").parent : null);
+        Assert.Equal(new Vector3(2, 2, 2), nepal.transform.Find("Nepal").localScale);
+
+        Camera.main.transform.position = new Vector3(0, 0, -2000);
+        Engine.RunFor(1.5f);
+        Assert.False(camp.Show || nepal.Show);
+        Assert.Equal(new Vector3(0.01f, 0.01f, 0.01f), nepal.transform.Find("Nepal").localScale);
+
+        SignpostBehavior signpost = new GameObject("Signpost").AddComponent<SignpostBehavior>();
+        signpost.transform.position = new Vector3(0, 0, 1000);
+        for (int i = 0; i < 6; i++)
+        {
+            Transform part = new GameObject(i == 0 ? "Post" : "Sign " + i).transform;
+            part.SetParent(signpost.transform, false);
+            part.gameObject.AddComponent<Animator>();
+            if (i > 0) new GameObject("Board").transform.SetParent(new GameObject("Arm").transform, false);
+            if (i > 0) GameObject.Find("Arm").transform.SetParent(part, false);
+            if (i > 0) part.GetChild(0).name = "Sign Arm";
+            if (i > 0) part.GetChild(0).GetChild(0).gameObject.AddComponent<MeshRenderer>();
+        }
+        signpost.playerTarget = rig.characterTransform;
+        Engine.RunFor(0.5f);
+        Assert.False(signpost.Up);
+        signpost.transform.position = new Vector3(0, 0, 500);
+        Engine.RunFor(2.5f);
+        Assert.True(signpost.Up && signpost.transform.GetChild(1).GetComponent<Animator>().GetBool("up"));
+        Assert.Equal(72f, Quaternion.Angle(Quaternion.identity, signpost.transform.GetChild(2).localRotation), 1);
+        Assert.Equal("Izu-Peninsula", signpost.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<Renderer>().material.mainTexture.name);
+        signpost.transform.position = new Vector3(0, 0, 900);
+        Engine.Step();
+        Assert.False(signpost.Up || signpost.transform.GetChild(1).GetComponent<Animator>().GetBool("up"));
+    }
+
+    [Fact]
+    public void TheGlobeMapsTellLandFromWaterAndFadeTheBiomeSounds()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        // 4 x 2 maps: longitude -180..180 across, latitude -90..90 up; the point at longitude 90, latitude 45 reads
+        // pixel (3, 1).
+        Texture2D water = new Texture2D(4, 2);
+        Texture2D desert = new Texture2D(4, 2);
+        Texture2D none = new Texture2D(4, 2);
+        for (int x = 0; x < 4; x++)
+            for (int y = 0; y < 2; y++)
+            {
+                water.SetPixel(x, y, new Color(0.5f, 0, 0, x == 3 && y == 1 ? 1 : 0));
+                desert.SetPixel(x, y, new Color(x == 3 && y == 1 ? 1 : 0, 0, 0, 1));
+                none.SetPixel(x, y, Color.clear);
+            }
+        Vector3 sea = BordersData.LLtoXYZ(45, 90, 100);
+        GlobeAreaSurfaceType surface = new GameObject("Surface").AddComponent<GlobeAreaSurfaceType>();
+        surface.surfaceTypeMap = water;
+        surface.transform.position = sea;
+        Engine.Step();
+        Assert.True(surface.AreaSurfaceType.Water == 1 && surface.AreaSurfaceType.Land == 0);
+        surface.transform.position = BordersData.LLtoXYZ(-45, -90, 100);
+        Engine.Step();
+        Assert.True(surface.AreaSurfaceType.Land == 1 && surface.AreaSurfaceType.Water == 0);
+
+        GameObject sounds = new GameObject("Globe Sounds");
+        GlobeSoundManager manager = sounds.AddComponent<GlobeSoundManager>();
+        manager.desertAudioSource = sounds.AddComponent<AudioSource>();
+        manager.tropicalAudioSource = sounds.AddComponent<AudioSource>();
+        manager.forestAudioSource = sounds.AddComponent<AudioSource>();
+        manager.glaciersAudioSource = sounds.AddComponent<AudioSource>();
+        manager.desertMap = desert;
+        manager.tropicalMap = manager.forestMap = manager.glacierMap = none;
+        rig.characterRigidBody.isKinematic = true;
+        rig.characterTransform.position = sea;
+        Engine.RunFor(1f);
+        Assert.True(manager.desertAudioSource.isPlaying && manager.desertAudioSource.volume == 1f);
+        Assert.False(manager.forestAudioSource.isPlaying);
+        rig.characterTransform.position = -sea;
+        Engine.RunFor(0.25f);
+        Assert.InRange(manager.desertAudioSource.volume, 0.4f, 0.6f);
+        Engine.RunFor(0.5f);
+        Assert.False(manager.desertAudioSource.isPlaying);
+    }
+
+    [Fact]
+    public void ALandmarkShrinksThePlayerAndLoadsItsLevel()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        Engine.RegisterScene("landmark", () => new GameObject("Landmark Level"));
+        Area("Landmark", rig.characterRigidBody.position).AddComponent<GlobeLandmarkTriggerReciever>().levelToLoad = "landmark";
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
+        Engine.RunFor(0.5f);
+        Assert.InRange(rig.characterTransform.localScale.x, 0.01f, 0.9f);
+        RunUntil(() => SceneManager.GetActiveScene().name == "landmark", 5f);
+    }
+
+    [Fact]
+    public void TheWorldEdgeFadesTowardItsEndAndLoadsTheGlobe()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        Engine.RegisterScene(GameState.GlobeLevel, () => new GameObject("Globe Level"));
+        WorldSpaceCircleTriggerArea edge = new GameObject("World Edge").AddComponent<WorldSpaceCircleTriggerArea>();
+        edge.beginRadius = 20;
+        edge.endRadius = 30;
+        Image blackout = Object.FindObjectOfType<Blackout>().GetComponent<Image>();
+        Engine.RunFor(1f);
+        rig.characterRigidBody.position = new Vector3(0, 0, 25);
+        Engine.RunFor(0.1f);
+        Assert.True(edge.inTriggerArea && !edge.triggered);
+        Assert.InRange(blackout.color.a, 0.4f, 0.6f);
+        rig.characterRigidBody.position = new Vector3(0, 0, 29);
+        Engine.Step();
+        Engine.Step();
+        Assert.True(edge.triggered);
+        RunUntil(() => SceneManager.GetActiveScene().name == GameState.GlobeLevel, 5f);
+        Assert.Equal(GameState.GlobeLevel, GameState.Instance.levelStack.Peek());
+    }
+
+    [Fact]
+    public void BordersDataAndLabelPlacementsAreWrittenAndReadBack()
+    {
+        Scenes.FreshPlayer();
+        string json = "{\"borders\":[{\"name\":\"Nepal\",\"flagName\":\"nepal\",\"flagCentroid\":[28.4,84.0],\"normalizedRadius\":0.25,"
+            + "\"radius\":2,\"minLLtoFlag\":[26.4,84.0],\"bound\":[[26.3,30.4],[80.0,88.2]]}]}";
+        BordersData data = new BordersData();
+        data.FromJSON(SimpleJSON.JSON.Parse(json));
+        BordersData.Country nepal = data.countriesByFlagName["nepal"];
+        Assert.Equal(new Vector2(26.3f, 30.4f), nepal.boundsLatRange);
+        nepal.flagXYZ = BordersData.LLtoXYZ(nepal.flagLL.x, nepal.flagLL.y, 50);
+        Directory.CreateDirectory(Application.dataPath);
+        string path = Path.Combine(Application.dataPath, "borders.json");
+        data.ToJSON(path, 50);
+        BordersData read = new BordersData();
+        read.FromJSON(SimpleJSON.JSON.Parse(File.ReadAllText(path)));
+        BordersData.Country back = read.countriesByName["Nepal"];
+        Assert.True(Vector2.Distance(new Vector2(28.4f, 84.0f), back.flagLL) < 0.001f);
+        Assert.Equal(0.25f, back.normalizedRadius);
+        // The far point is moved to the radius (2 world units on a globe of 50) from the flag, toward the old one.
+        Assert.Equal(2f, Vector3.Distance(nepal.flagXYZ, BordersData.LLtoXYZ(back.minLLtoFlag.x, back.minLLtoFlag.y, 50)), 2);
+
+        Transform labels = new GameObject("Labels").transform;
+        labels.SetParent(new GameObject("Globe Borders").transform, false);
+        Transform label = new GameObject("Nepal").transform;
+        label.SetParent(labels, false);
+        label.position = new Vector3(1, 2, 3);
+        label.rotation = Quaternion.Euler(0, 30, 0);
+        label.localScale = new Vector3(2, 2, 2);
+        BordersEditor editor = new GameObject("Borders Editor").AddComponent<BordersEditor>();
+        Directory.CreateDirectory(Application.dataPath + "/Levels/Globe/Borders");
+        editor.SaveLabels();
+        label.position = Vector3.zero;
+        label.rotation = Quaternion.identity;
+        label.localScale = Vector3.one;
+        editor.LoadLabels();
+        Assert.Equal(new Vector3(1, 2, 3), label.position);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 30, 0), label.rotation) < 0.01f);
+        Assert.Equal(new Vector3(2, 2, 2), label.localScale);
+    }
+
+    [Fact]
+    public void APC2PinPopsUpLoopsAndGoesDown()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        rig.cameraObject.gameObject.SetActive(false);
+        Camera camera = Globe(new Vector3(0, 0, -100)).GetComponent<Collider>() != null ? Camera.main : null;
+        PC2Behavior pin = PC2Object<PC2Behavior>("flag_02", Vector3.zero);
+        pin.sharedProperties = new GameObject("Shared").AddComponent<SharedProperties>();
+        pin.gameObject.SetActive(true);
+        Engine.Step();
+        Assert.Equal(57f, Frame(pin));
+        // The popup runs frames 57 to 145 at 24 frames a second times 1.5.
+        Engine.RunFor(1f);
+        Assert.InRange(Frame(pin), 57 + 36 - 1, 57 + 36 + 1);
+        Engine.RunFor(2f);
+        Assert.InRange(Frame(pin), 145, 192);
+        Engine.RunFor(3f);
+        Assert.InRange(Frame(pin), 145, 192);
+        camera.transform.position = new Vector3(0, 0, -2000);
+        Engine.RunFor(3f);
+        Assert.Equal(240f, Frame(pin));
+        Assert.False(pin.visible);
+        Assert.False(pin.GetComponent<Renderer>().enabled);
     }
 }

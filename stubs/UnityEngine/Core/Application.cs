@@ -82,7 +82,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static bool supportsGyroscope { get { return false; } }
+        // A desktop player has none; the host may report one.
+        public static bool supportsGyroscope = false;
         public static bool supportsAccelerometer { get { return false; } }
         public static string deviceModel { get { return "Desktop"; } }
     }
