@@ -100,7 +100,7 @@ public class PC2Behavior : PointOfInterestBase
 
 	void meshAnimator_AnimationComplete(AnimationDef complete, AnimationDef next, bool hideWhenComplete)
 	{
-		if(hideWhenComplete)
+		if(hideWhenComplete && next == null)
 		{
 			visible = false;
 		}

@@ -92,7 +92,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void YakDrinksThenRoamsRoundTheLakeAndArgaliFleesThenLooksAtThePlayer()
+    public void YakDrinksThenRoamsRoundTheLakeAndArgaliFleesPastItsSettleRadius()
     {
         Transform player = Everest().characterTransform;
         Transform lakes = new GameObject("Lake Bounds").transform;

@@ -152,6 +152,7 @@ public class WorldViewTests
             Input.mousePosition = Vector2.Lerp(from, to, i / (float)frames);
             Engine.Step();
         }
+        Input.mousePosition = to + (to - from) / frames;
         Input.Release(KeyCode.Mouse0);
         Engine.Step();
     }
@@ -161,6 +162,7 @@ public class WorldViewTests
         Input.Press(key);
         Engine.RunFor(0.1f);
         Input.Release(key);
+        Engine.Step();
     }
 
     [Fact]
@@ -403,12 +405,12 @@ public class WorldViewTests
         GameObject prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         PinScript pin = Template<PinScript>(prefabs.transform, "Pin");
-        pin.gameObject.AddComponent<MeshRenderer>();
+        pin.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         GlobeFlag flag = Template<GlobeFlag>(prefabs.transform, "Flag");
         Transform pole = new GameObject("Pole").transform;
         pole.SetParent(flag.transform, false);
         for (int i = 0; i < 4; i++) new GameObject("Part " + i).transform.SetParent(pole, false);
-        pole.GetChild(3).gameObject.AddComponent<MeshRenderer>();
+        pole.GetChild(3).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         GameObject system = new GameObject("Points Of Interest");
         system.SetActive(false);
         PointsOfInterestSystem points = system.AddComponent<PointsOfInterestSystem>();
@@ -443,7 +445,7 @@ public class WorldViewTests
             if (i > 0) new GameObject("Board").transform.SetParent(new GameObject("Arm").transform, false);
             if (i > 0) GameObject.Find("Arm").transform.SetParent(part, false);
             if (i > 0) part.GetChild(0).name = "Sign Arm";
-            if (i > 0) part.GetChild(0).GetChild(0).gameObject.AddComponent<MeshRenderer>();
+            if (i > 0) part.GetChild(0).GetChild(0).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         }
         signpost.playerTarget = rig.characterTransform;
         Engine.RunFor(0.5f);
@@ -508,12 +510,13 @@ public class WorldViewTests
     public void ALandmarkShrinksThePlayerAndLoadsItsLevel()
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
-        Engine.RegisterScene("landmark", () => new GameObject("Landmark Level"));
+        Engine.RegisterScene("landmark", () => new GameObject("Sun").AddComponent<Light>());
         Area("Landmark", rig.characterRigidBody.position).AddComponent<GlobeLandmarkTriggerReciever>().levelToLoad = "landmark";
         Engine.RunFor(0.1f);
         Tap(KeyCode.Space);
-        Engine.RunFor(0.5f);
-        Assert.InRange(rig.characterTransform.localScale.x, 0.01f, 0.9f);
+        // Eased back in over a second: it first swells a little, then shrinks fast.
+        Engine.RunFor(0.8f);
+        Assert.InRange(rig.characterTransform.localScale.x, 0.2f, 0.7f);
         RunUntil(() => SceneManager.GetActiveScene().name == "landmark", 5f);
     }
 
@@ -521,7 +524,7 @@ public class WorldViewTests
     public void TheWorldEdgeFadesTowardItsEndAndLoadsTheGlobe()
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
-        Engine.RegisterScene(GameState.GlobeLevel, () => new GameObject("Globe Level"));
+        Engine.RegisterScene(GameState.GlobeLevel, () => new GameObject("Sun").AddComponent<Light>());
         WorldSpaceCircleTriggerArea edge = new GameObject("World Edge").AddComponent<WorldSpaceCircleTriggerArea>();
         edge.beginRadius = 20;
         edge.endRadius = 30;
