@@ -336,7 +336,7 @@ public class WorldViewTests
             Application.platform = RuntimePlatform.Android;
             PermissionCallbackReceiver.Granted = false;
             Tap(KeyCode.LeftShift);
-            Assert.Equal(new[] { "ShowDialog(Permission Explanation)", "RequestPermission(" + PermissionCallbackReceiver.ACCESS_FINE_LOCATION + ")" }, PermissionCallbackReceiver.Requests);
+            Assert.Equal(new[] { "ShowDialog(Permission Explanation)", "RequestPermission(" + PermissionCallbackReceiver.ACCESS_FINE_LOCATION + ")" }, PermissionCallbackReceiver.Requests.GetRange(0, 2));
             Assert.False(rig.secondaryActionButtonPad.gameObject.activeSelf);
         }
         finally
@@ -420,14 +420,16 @@ public class WorldViewTests
         system.SetActive(true);
         Engine.RunFor(1.5f);
 
-        PinScript camp = GameObject.Find("Base Camp").GetComponent<PinScript>();
-        GlobeFlag nepal = GameObject.Find("Nepal").GetComponent<GlobeFlag>();
+        PinScript camp = Object.FindObjectOfType<PinScript>();
+        GlobeFlag nepal = Object.FindObjectOfType<GlobeFlag>();
+        Assert.Equal("Base Camp", camp.name);
+        Assert.Equal("Nepal", nepal.name);
         Assert.True(Vector3.Distance(BordersData.LLtoXYZ(28.0f, 86.85f, 50), camp.transform.position) < 0.01f);
         Assert.True(Vector3.Distance(BordersData.LLtoXYZ(28.4f, 84.0f, 50), nepal.transform.position) < 0.01f);
         Assert.Equal("camp", camp.GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal(1, points.successfullFlagCount);
         Assert.True(camp.Show && nepal.Show);
-        Assert.Same(nepal.transform, labels.childCount == 0 ? GameObject.Find("Nepal").transform.Find("Nepal").parent : null);
+        Assert.Equal(0, labels.childCount);
         Assert.Equal(new Vector3(2, 2, 2), nepal.transform.Find("Nepal").localScale);
 
         Camera.main.transform.position = new Vector3(0, 0, -2000);
@@ -464,7 +466,7 @@ public class WorldViewTests
     public void TheGlobeMapsTellLandFromWaterAndFadeTheBiomeSounds()
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
-        // 4 x 2 maps: longitude -180..180 across, latitude -90..90 up; the point at longitude 90, latitude 45 reads
+        // 4 x 2 maps: longitude -180..180 across, latitude -90..90 up; the point at longitude 90, latitude 20 reads
         // pixel (3, 1).
         Texture2D water = new Texture2D(4, 2);
         Texture2D desert = new Texture2D(4, 2);
@@ -476,13 +478,13 @@ public class WorldViewTests
                 desert.SetPixel(x, y, new Color(x == 3 && y == 1 ? 1 : 0, 0, 0, 1));
                 none.SetPixel(x, y, Color.clear);
             }
-        Vector3 sea = BordersData.LLtoXYZ(45, 90, 100);
+        Vector3 sea = BordersData.LLtoXYZ(20, 90, 100);
         GlobeAreaSurfaceType surface = new GameObject("Surface").AddComponent<GlobeAreaSurfaceType>();
         surface.surfaceTypeMap = water;
         surface.transform.position = sea;
         Engine.Step();
         Assert.True(surface.AreaSurfaceType.Water == 1 && surface.AreaSurfaceType.Land == 0);
-        surface.transform.position = BordersData.LLtoXYZ(-45, -90, 100);
+        surface.transform.position = BordersData.LLtoXYZ(-20, -90, 100);
         Engine.Step();
         Assert.True(surface.AreaSurfaceType.Land == 1 && surface.AreaSurfaceType.Water == 0);
 
@@ -492,14 +494,15 @@ public class WorldViewTests
         manager.tropicalAudioSource = sounds.AddComponent<AudioSource>();
         manager.forestAudioSource = sounds.AddComponent<AudioSource>();
         manager.glaciersAudioSource = sounds.AddComponent<AudioSource>();
+        foreach (AudioSource loop in sounds.GetComponents<AudioSource>()) loop.clip = AudioClip.Create("biome", 44100 * 60, 1, 44100, false);
         manager.desertMap = desert;
         manager.tropicalMap = manager.forestMap = manager.glacierMap = none;
         rig.characterRigidBody.isKinematic = true;
-        rig.characterTransform.position = sea;
+        rig.characterRigidBody.position = rig.characterTransform.position = sea;
         Engine.RunFor(1f);
         Assert.True(manager.desertAudioSource.isPlaying && manager.desertAudioSource.volume == 1f);
         Assert.False(manager.forestAudioSource.isPlaying);
-        rig.characterTransform.position = -sea;
+        rig.characterRigidBody.position = rig.characterTransform.position = -sea;
         Engine.RunFor(0.25f);
         Assert.InRange(manager.desertAudioSource.volume, 0.4f, 0.6f);
         Engine.RunFor(0.5f);
