@@ -444,10 +444,12 @@ public class WorldViewTests
             Transform part = new GameObject(i == 0 ? "Post" : "Sign " + i).transform;
             part.SetParent(signpost.transform, false);
             part.gameObject.AddComponent<Animator>();
-            if (i > 0) new GameObject("Board").transform.SetParent(new GameObject("Arm").transform, false);
-            if (i > 0) GameObject.Find("Arm").transform.SetParent(part, false);
-            if (i > 0) part.GetChild(0).name = "Sign Arm";
-            if (i > 0) part.GetChild(0).GetChild(0).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            if (i == 0) continue;
+            Transform arm = new GameObject("Arm").transform;
+            arm.SetParent(part, false);
+            GameObject board = new GameObject("Board");
+            board.transform.SetParent(arm, false);
+            board.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         }
         signpost.playerTarget = rig.characterTransform;
         Engine.RunFor(0.5f);
@@ -591,7 +593,8 @@ public class WorldViewTests
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
         rig.cameraObject.gameObject.SetActive(false);
-        Camera camera = Globe(new Vector3(0, 0, -100)).GetComponent<Collider>() != null ? Camera.main : null;
+        Globe(new Vector3(0, 0, -100));
+        Camera camera = Camera.main;
         PC2Behavior pin = PC2Object<PC2Behavior>("flag_02", Vector3.zero);
         pin.sharedProperties = new GameObject("Shared").AddComponent<SharedProperties>();
         pin.gameObject.SetActive(true);
