@@ -9,16 +9,17 @@ using Xunit;
 
 public class InteractionTests
 {
-    // Starts the game from the boot scene into an everest level holding the ground, the rig and the job's pieces.
-    static PhysicalCharacterCameraRigController Everest(Action pieces)
+    // Starts the game from the boot scene into an everest level holding the ground (at a height above the world
+    // origin), the rig and the job's pieces.
+    static PhysicalCharacterCameraRigController Everest(Action pieces, float height = 0)
     {
         Scenes.FreshPlayer();
         Engine.ThrowScriptExceptions = true;
         Engine.RegisterScene(GameState.EverestLevel, delegate
         {
             new GameObject("Sun").AddComponent<Light>();
-            Scenes.Ground("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
-            Scenes.ComposeRig(Vector3.zero);
+            Scenes.Ground("Ground", new Vector3(0, height - 0.5f, 0), new Vector3(100, 1, 100));
+            Scenes.ComposeRig(Vector3.up * height);
             pieces();
         });
         SceneManager.Load(Scenes.Boot);
@@ -69,6 +70,70 @@ public class InteractionTests
         Assert.True(closest >= 1.5f + 0.5f - 0.01f && leftmost > -0.05f, "closest " + closest + ", leftmost " + leftmost);
         Assert.True(Vector3.Distance(rig.characterTransform.position, target.position) < 0.05f, "at " + rig.characterTransform.position);
         Assert.True(Vector3.Angle(rig.characterTransform.forward, target.forward) < 1f);
+    }
+
+    // The A* walk as a level using it holds it: the handler takes the world origin for the centre of the globe below
+    // (ground far above it), an AstarPath grid graph over the ground (obstacles on EnvObjects, ground on World), and
+    // the listener handing the lock-on to the move handler, which is given the pathfinder, instead of the nav handler.
+    [Fact]
+    public void AStarLockOnWalksRoundABoxToTheTargetAndAvoidAStarGoesStraight()
+    {
+        const float h = 1000;
+        Transform box = null, target = null;
+        PhysicalCharacterCameraRigController rig = Everest(delegate
+        {
+            box = Place("Box", new Vector3(-0.4f, h + 1, 5), 0);
+            box.gameObject.layer = LayerMask.NameToLayer("EnvObjects");
+            box.gameObject.AddComponent<BoxCollider>().size = new Vector3(2.6f, 2, 1);
+            target = Place("Target", new Vector3(0, h, 10), 30);
+            Pathfinding.GridGraph grid = new GameObject("A*").AddComponent<AstarPath>().astarData.gridGraph;
+            grid.center = new Vector3(0, h, 5);
+            grid.collision.mask = Utils.envObjectsRayCastMask;
+            grid.collision.heightMask = Utils.worldRayCastMask;
+            CharacterLockonListener listener = PhysicalCharacterCameraRigController.Instance.GetComponent<CharacterLockonListener>();
+            listener.navHandler = null;
+            listener.moveHandler = Under<CharacterLockonMoveHandler>("Lock On Move Handler", listener.transform, Vector3.zero);
+            listener.moveHandler.raycastLayerMask = Utils.worldRayCastMask;
+            listener.moveHandler.pathfinder = new GameObject("Pathfinder").AddComponent<AStarPathfinder>();
+        }, h);
+        GameObject source = new GameObject("Source"), straightSource = new GameObject("Straight Source");
+        List<GameObject> completed = new List<GameObject>();
+        CustomEvents.LockOnComplete += (s, t) => completed.Add(s);
+
+        CustomEvents.FireLockOn(source, new LockTarget(target, true, true));
+        Vector3 last = rig.characterTransform.position;
+        float closest = float.MaxValue, longestStep = 0;
+        for (int i = 0; i < 1200 && completed.Count == 0; i++)
+        {
+            Engine.Step();
+            Vector3 at = rig.characterTransform.position;
+            // Distance on the ground from the box's footprint (x -1.7..0.9, z 4.5..5.5).
+            closest = Mathf.Min(closest, new Vector2(Mathf.Max(Mathf.Abs(at.x + 0.4f) - 1.3f, 0), Mathf.Max(Mathf.Abs(at.z - 5) - 0.5f, 0)).magnitude);
+            longestStep = Mathf.Max(longestStep, Vector3.Distance(last, at));
+            last = at;
+        }
+        Engine.RunFor(1f);
+        Assert.Equal(new[] { source }, completed);
+        // Walked (no snap of a failed path or a timeout), round the box and never into it (capsule radius 0.5).
+        Assert.True(closest >= 0.5f && longestStep < 0.2f, "closest " + closest + ", longest step " + longestStep);
+        Assert.True(Vector3.Distance(rig.characterTransform.position, target.position) < 0.05f, "at " + rig.characterTransform.position);
+        Assert.True(Vector3.Angle(rig.characterTransform.forward, target.forward) < 1f);
+
+        // AvoidAStar: straight along the line to the target, where the grid's path would step diagonally and across.
+        Transform far = Place("Far Target", new Vector3(3, h, 16), 0);
+        LockTarget straight = new LockTarget(far, true, true);
+        straight.AvoidAStar = true;
+        Vector3 from = rig.characterTransform.position;
+        float off = 0;
+        CustomEvents.FireLockOn(straightSource, straight);
+        for (int i = 0; i < 1200 && completed.Count == 1; i++)
+        {
+            Engine.Step();
+            Vector3 at = rig.characterTransform.position - from, line = (far.position - from).normalized;
+            off = Mathf.Max(off, Vector3.Cross(line, at).magnitude);
+        }
+        Assert.Equal(new[] { source, straightSource }, completed);
+        Assert.True(off < 0.05f && Vector3.Distance(rig.characterTransform.position, far.position) < 0.05f, "off " + off + ", at " + rig.characterTransform.position);
     }
 
     static AudioClip Clip(string name, float seconds)
