@@ -73,26 +73,27 @@ public class InteractionTests
     }
 
     // The A* walk as a level using it holds it: the handler takes the world origin for the centre of the globe below
-    // (ground far above it), an AstarPath grid graph over the ground (obstacles on EnvObjects, ground on World), and
-    // the listener handing the lock-on to the move handler, which is given the pathfinder, instead of the nav handler.
+    // (so the ground lies far above it) and its own transform for the player's (so it sits on the character); an
+    // AstarPath grid graph (obstacles on EnvObjects, ground on World) that the pathfinder moves over the walk; and the
+    // listener handing the lock-on to the move handler, which is given the pathfinder, instead of the nav handler.
     [Fact]
     public void AStarLockOnWalksRoundABoxToTheTargetAndAvoidAStarGoesStraight()
     {
         const float h = 1000;
-        Transform box = null, target = null;
+        Transform target = null;
         PhysicalCharacterCameraRigController rig = Everest(delegate
         {
-            box = Place("Box", new Vector3(-0.4f, h + 1, 5), 0);
+            Transform box = Place("Box", new Vector3(0, h + 1, 5), 0);
             box.gameObject.layer = LayerMask.NameToLayer("EnvObjects");
             box.gameObject.AddComponent<BoxCollider>().size = new Vector3(2.6f, 2, 1);
             target = Place("Target", new Vector3(0, h, 10), 30);
             Pathfinding.GridGraph grid = new GameObject("A*").AddComponent<AstarPath>().astarData.gridGraph;
-            grid.center = new Vector3(0, h, 5);
+            grid.center = new Vector3(0, h, -20);
             grid.collision.mask = Utils.envObjectsRayCastMask;
             grid.collision.heightMask = Utils.worldRayCastMask;
             CharacterLockonListener listener = PhysicalCharacterCameraRigController.Instance.GetComponent<CharacterLockonListener>();
             listener.navHandler = null;
-            listener.moveHandler = Under<CharacterLockonMoveHandler>("Lock On Move Handler", listener.transform, Vector3.zero);
+            listener.moveHandler = Under<CharacterLockonMoveHandler>("Lock On Move Handler", PhysicalCharacterCameraRigController.Instance.characterTransform, Vector3.zero);
             listener.moveHandler.raycastLayerMask = Utils.worldRayCastMask;
             listener.moveHandler.pathfinder = new GameObject("Pathfinder").AddComponent<AStarPathfinder>();
         }, h);
@@ -107,15 +108,16 @@ public class InteractionTests
         {
             Engine.Step();
             Vector3 at = rig.characterTransform.position;
-            // Distance on the ground from the box's footprint (x -1.7..0.9, z 4.5..5.5).
-            closest = Mathf.Min(closest, new Vector2(Mathf.Max(Mathf.Abs(at.x + 0.4f) - 1.3f, 0), Mathf.Max(Mathf.Abs(at.z - 5) - 0.5f, 0)).magnitude);
+            // Distance on the ground from the box's footprint (x -1.3..1.3, z 4.5..5.5).
+            closest = Mathf.Min(closest, new Vector2(Mathf.Max(Mathf.Abs(at.x) - 1.3f, 0), Mathf.Max(Mathf.Abs(at.z - 5) - 0.5f, 0)).magnitude);
             longestStep = Mathf.Max(longestStep, Vector3.Distance(last, at));
             last = at;
         }
         Engine.RunFor(1f);
         Assert.Equal(new[] { source }, completed);
-        // Walked (no snap of a failed path or a timeout), round the box and never into it (capsule radius 0.5).
-        Assert.True(closest >= 0.5f && longestStep < 0.2f, "closest " + closest + ", longest step " + longestStep);
+        // Walked (at most 0.45 a 0.04 s physics step; no snap of a failed path or a timeout), round the box and never
+        // into it (capsule radius 0.5).
+        Assert.True(closest >= 0.5f && longestStep < 0.5f, "closest " + closest + ", longest step " + longestStep);
         Assert.True(Vector3.Distance(rig.characterTransform.position, target.position) < 0.05f, "at " + rig.characterTransform.position);
         Assert.True(Vector3.Angle(rig.characterTransform.forward, target.forward) < 1f);
 
