@@ -83,4 +83,21 @@ public class PlayerTests
         Vector3 back = rig.cameraObject.transform.position - rig.characterTransform.position;
         Assert.True(Vector3.Angle(new Vector3(before.x, 0, before.z), new Vector3(back.x, 0, back.z)) < 2f, "camera back behind the player");
     }
+
+    [Fact]
+    public void GroundRisingUnderTheCameraLiftsItClearOfTheGroundAndItComesBackDown()
+    {
+        PhysicalCharacterCameraRigController rig = StartEverest();
+        Transform camera = rig.cameraObject.transform;
+        Assert.Equal(10f, camera.position.y, 2);
+        // A ledge behind the player, under the camera, whose top (11) is above the camera's default height.
+        GameObject ledge = Scenes.Ground("Ledge", new Vector3(0, 5.5f, -14), new Vector3(20, 11, 9));
+        Engine.RunFor(0.5f);
+        Assert.Equal(11f + rig.characterDefaultMoveHandler.minCamGroundHeight, camera.position.y, 2);
+        Vector3 toPlayer = rig.characterVisibleTargetTransform.position - camera.position;
+        Assert.True(Utils.CanSeePlayer(camera.position, toPlayer.normalized), "player visible from " + camera.position);
+        Object.Destroy(ledge);
+        Engine.RunFor(3f);
+        Assert.Equal(10f, camera.position.y, 2);
+    }
 }
