@@ -89,10 +89,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) result.Add(go);
                 foreach (Component c in go.components.ToArray())
                 {
-                    if (c.destroyed || !type.IsInstanceOfType(c)) continue;
-                    Behaviour b = c as Behaviour;
-                    if (!includeInactive && b != null && !b.enabledValue && false) continue;
-                    result.Add(c);
+                    if (!c.destroyed && type.IsInstanceOfType(c)) result.Add(c);
                 }
             }
             return result;
@@ -180,7 +177,6 @@ namespace UnityEngine
             if (m == null) return null;
             ParameterInfo[] ps = m.GetParameters();
             object[] args = ps.Length == 0 ? null : new object[] { value != null ? value : (ps[0].HasDefaultValue ? ps[0].DefaultValue : null) };
-            if (ps.Length > 1) return null;
             try
             {
                 return m.Invoke(target, args);
@@ -238,6 +234,8 @@ namespace UnityEngine
             {
                 bool wasActive = go.activeInHierarchy;
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
+                // Out of the lists before anything is marked destroyed: destroyed objects compare equal to each other.
+                if (go.transform.parentValue != null) go.transform.parentValue.children.Remove(go.transform);
                 foreach (Component c in go.components.ToArray())
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
@@ -249,10 +247,8 @@ namespace UnityEngine
                     }
                     c.DestroyInternal();
                 }
-                // By reference: the transform already counts as destroyed, so Equals no longer matches it.
-                if (go.transform.parentValue != null) go.transform.parentValue.children.RemoveAll(t => ReferenceEquals(t, go.transform));
-                go.DestroyInternal();
                 gameObjects.Remove(go);
+                go.DestroyInternal();
                 return;
             }
             Component comp = obj as Component;
@@ -267,8 +263,8 @@ namespace UnityEngine
                     if (mb.awoken) Call(mb, "OnDestroy", null);
                     behaviours.Remove(mb);
                 }
-                comp.DestroyInternal();
                 comp.gameObject.components.Remove(comp);
+                comp.DestroyInternal();
                 return;
             }
             obj.DestroyInternal();

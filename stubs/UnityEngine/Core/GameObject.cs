@@ -99,8 +99,7 @@ namespace UnityEngine
                 {
                     if (t != null && t != componentType && GetComponent(t) == null)
                     {
-                        Type concrete = t;
-                        if (t.IsAbstract || t == typeof(Collider)) concrete = t == typeof(Collider) ? typeof(BoxCollider) : t;
+                        Type concrete = t == typeof(Collider) ? typeof(BoxCollider) : t;
                         if (!concrete.IsAbstract) AddComponentInternal(concrete, lifecycle);
                     }
                 }

@@ -56,7 +56,7 @@ namespace UnityEngine
         {
             Object o = other as Object;
             if (ReferenceEquals(other, null)) return IsNull(this);
-            // As in Unity, two destroyed objects compare equal (so a destroyed child still leaves its parent's list).
+            // As in Unity, two destroyed objects compare equal.
             return !ReferenceEquals(o, null) && this == o;
         }
 
