@@ -14,7 +14,6 @@ public class InteractionTests
     static PhysicalCharacterCameraRigController Everest(Action pieces, float height = 0)
     {
         Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
         Engine.RegisterScene(GameState.EverestLevel, delegate
         {
             new GameObject("Sun").AddComponent<Light>();
@@ -22,10 +21,7 @@ public class InteractionTests
             Scenes.ComposeRig(Vector3.up * height);
             pieces();
         });
-        SceneManager.Load(Scenes.Boot);
-        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != GameState.EverestLevel; i++) Engine.Step();
-        Engine.RunFor(0.5f);
-        return PhysicalCharacterCameraRigController.Instance;
+        return GameStart.BootIntoEverest();
     }
 
     static Transform Place(string name, Vector3 position, float yaw)

@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static GameStart;
 
 // Jobs 5 and 1 on the player loop: action areas and taps in the everest scene, and the level flow through the
 // loading scene and back.
@@ -18,17 +19,6 @@ public class LoopTests
         {
             opened++;
         }
-    }
-
-    static PhysicalCharacterCameraRigController StartEverest()
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        SceneManager.Load(Scenes.Boot);
-        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != GameState.EverestLevel; i++) Engine.Step();
-        Assert.Equal(GameState.EverestLevel, SceneManager.GetActiveScene().name);
-        Engine.RunFor(0.5f);
-        return PhysicalCharacterCameraRigController.Instance;
     }
 
     // A trigger box in front of the player whose receiver opens the door.

@@ -1,23 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static GameStart;
 
 // Jobs 2, 3 and 4: the player rig of the everest scene, started from the boot scene as the Player starts it.
 public class PlayerTests
 {
-    static PhysicalCharacterCameraRigController StartEverest()
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        SceneManager.Load(Scenes.Boot);
-        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != GameState.EverestLevel; i++) Engine.Step();
-        Assert.Equal(GameState.EverestLevel, SceneManager.GetActiveScene().name);
-        Engine.RunFor(0.5f);
-        return PhysicalCharacterCameraRigController.Instance;
-    }
-
     [Fact]
     public void HoldingUpWalksForwardOverTheGroundThenRuns()
     {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,13 +12,9 @@ public class WorldTests
     // The boot scene loads "everest" (through "loading"), where the rig stands at the origin.
     static PhysicalCharacterCameraRigController Everest()
     {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        SceneManager.Load(Scenes.Boot);
-        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != GameState.EverestLevel; i++) Engine.Step();
-        Engine.RunFor(0.5f);
+        PhysicalCharacterCameraRigController rig = GameStart.StartEverest();
         UnityEngine.Random.InitState(7);
-        return PhysicalCharacterCameraRigController.Instance;
+        return rig;
     }
 
     static void Near(Color expected, Color actual)

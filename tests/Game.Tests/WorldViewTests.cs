@@ -6,20 +6,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static GameStart;
 
 public class WorldViewTests
 {
-    static PhysicalCharacterCameraRigController StartEverest()
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        SceneManager.Load(Scenes.Boot);
-        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != GameState.EverestLevel; i++) Engine.Step();
-        Assert.Equal(GameState.EverestLevel, SceneManager.GetActiveScene().name);
-        Engine.RunFor(0.5f);
-        return PhysicalCharacterCameraRigController.Instance;
-    }
-
     static void RunUntil(System.Func<bool> done, float seconds)
     {
         for (int i = 0; i < seconds * 60 && !done(); i++) Engine.Step();
