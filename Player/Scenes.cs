@@ -190,6 +190,10 @@ public static class Scenes
         move.jumpAudioSource = body.AddComponent<AudioSource>();
         rig.characterDefaultMoveHandler = move;
         root.gameObject.AddComponent<CameraMoveHandler>();
+        // A targeted jump (into a photosphere tube): the jump handler lifts the character through the height stack
+        // over the jump's air time, while the targeted jump handler holds the input until it lands.
+        root.gameObject.AddComponent<JumpActionHandler>();
+        root.gameObject.AddComponent<TargetedJumpHandler>();
 
         GameObject canvas = new GameObject("Canvas", typeof(Canvas));
         new GameObject("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();

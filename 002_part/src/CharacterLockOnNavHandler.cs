@@ -366,7 +366,7 @@ public class CharacterLockOnNavHandler : CharacterBaseMoveHandler
 
         if (useTargetPosition)
         {
-            destinationPosition = lockTarget.TargetTransform.position;
+            destinationPosition = lockTarget.TargetPosition;
         }
         else
 		{

@@ -313,7 +313,7 @@ public class CharacterLockonMoveHandler : CharacterBaseMoveHandler, ICharacterOr
         }
 
         if (useTargetPosition) {
-            destinationPosition = lockTarget.TargetTransform.position;
+            destinationPosition = lockTarget.TargetPosition;
         } else {
             // Without a target position the character stays in place and only turns or waits for
             // the camera.

@@ -22,6 +22,7 @@ public class JumpActionHandler : MonoBehaviour, IActionButtonHandler, ICharacter
     }
 
     void Start() {
+        SetInputStack(GlobalInterfaces.Instance.InputStack);
     }
 
     void CustomEvents_TargetedJumpBegin(GameObject source, JumpTarget target) {

@@ -328,6 +328,7 @@ public class PhysicalCharacterCameraRigController : MonoBehaviour, ICharacterUpd
         // The surface offset is scaled by the height blend, so a blend of 0 puts the collision
         // offset at its local origin.
         characterCollisionOffset.localPosition = Vector3.up * characterSurfaceOffset * characterHeightOffsetBlend;
+        characterHeightTransform.localPosition = stackInputHandler.UpdateCharacterHeight(this);
         characterCollisionOffset.localEulerAngles = characterRollPitchYaw;
     }
 

@@ -117,9 +117,9 @@ public class InteractionTests
         Assert.True(Vector3.Distance(rig.characterTransform.position, target.position) < 0.05f, "at " + rig.characterTransform.position);
         Assert.True(Vector3.Angle(rig.characterTransform.forward, target.forward) < 1f);
 
-        // AvoidAStar: straight along the line to the target, where the grid's path would step diagonally and across.
-        Transform far = Place("Far Target", new Vector3(3, h, 16), 0);
-        LockTarget straight = new LockTarget(far, true, true);
+        // AvoidAStar: straight along the line to the target's offset point, where the grid's path would step diagonally and across.
+        Transform far = Place("Far Target", new Vector3(3, h, 18), 0);
+        LockTarget straight = new LockTarget(far, new Vector3(0, 0, -2));
         straight.AvoidAStar = true;
         Vector3 from = rig.characterTransform.position;
         float off = 0;
@@ -127,11 +127,11 @@ public class InteractionTests
         for (int i = 0; i < 1200 && completed.Count == 1; i++)
         {
             Engine.Step();
-            Vector3 at = rig.characterTransform.position - from, line = (far.position - from).normalized;
+            Vector3 at = rig.characterTransform.position - from, line = (straight.TargetPosition - from).normalized;
             off = Mathf.Max(off, Vector3.Cross(line, at).magnitude);
         }
         Assert.Equal(new[] { source, straightSource }, completed);
-        Assert.True(off < 0.05f && Vector3.Distance(rig.characterTransform.position, far.position) < 0.05f, "off " + off + ", at " + rig.characterTransform.position);
+        Assert.True(off < 0.05f && Vector3.Distance(rig.characterTransform.position, straight.TargetPosition) < 0.05f, "off " + off + ", at " + rig.characterTransform.position);
     }
 
     static AudioClip Clip(string name, float seconds)

@@ -224,16 +224,16 @@ public class WorldViewTests
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
         RegisterPhotosphereLevel();
-        rig.gameObject.AddComponent<TargetedJumpHandler>();
         List<Vector3> lockOns = LockOns();
-        // The physical rig drives no jump of its own for a targeted jump: its air time runs here.
-        List<JumpTarget> jumps = new List<JumpTarget>();
-        CustomEvents.TargetedJumpBegin += (source, target) => { jumps.Add(target); rig.StartCoroutine(TargetedJump(source, target)); };
+        List<Vector3> lockedAt = new List<Vector3>();
+        CustomEvents.LockOnComplete += (source, target) => lockedAt.Add(rig.characterRigidBody.position);
+        int jumpEnds = 0;
+        CustomEvents.TargetedJumpEnd += (source, target) => jumpEnds++;
         PhotosphereTrigger trigger = PC2Object<PhotosphereTrigger>("tube", rig.characterRigidBody.position + new Vector3(0, 0, 4));
         trigger.photosphereToLoad = "summit";
         trigger.jumpStart = new GameObject("Jump Start").transform;
         trigger.jumpStart.SetParent(trigger.transform, false);
-        trigger.jumpStart.localPosition = new Vector3(0, 0, -1);
+        trigger.jumpStart.localPosition = new Vector3(0, 0, -0.5f);
         trigger.jumpTarget = new GameObject("Jump Target").transform;
         trigger.jumpTarget.SetParent(trigger.transform, false);
         trigger.gameObject.SetActive(true);
@@ -246,22 +246,21 @@ public class WorldViewTests
         Tap(KeyCode.Space);
 
         Assert.True(Vector3.Distance(trigger.jumpStart.position, lockOns[0]) < 0.01f);
-        RunUntil(() => jumps.Count > 0, 10f);
+        RunUntil(() => lockedAt.Count > 0, 10f);
+        Assert.True(Vector3.Distance(trigger.jumpStart.position, lockedAt[0]) < 0.5f, "locked on at " + lockedAt[0] + " for " + trigger.jumpStart.position);
         Engine.RunFor(0.1f);
         Assert.False(rig.InputState.DPadInput.Enabled);
-        RunUntil(() => Frame(trigger) > 1, 2f);
+        float highest = 0;
+        RunUntil(() => { highest = Mathf.Max(highest, rig.characterHeightTransform.localPosition.y); return jumpEnds > 0; }, 3f);
+        Assert.InRange(highest, 2.5f, 3f);
+        Assert.True(Frame(trigger) > 1);
+        Assert.Equal(0f, rig.characterHeightTransform.localPosition.y, 3);
+        Engine.RunFor(0.1f);
+        Assert.True(rig.InputState.DPadInput.Enabled);
         PhotosphereSelector selector = LoadedSelector();
         Assert.Equal("summit", selector.GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal("Summit panorama, by a climber", selector.attributionText.text);
         Assert.Equal(GameState.PhotosphereLevel, GameState.Instance.levelStack.Peek());
-    }
-
-    static System.Collections.IEnumerator TargetedJump(GameObject source, JumpTarget target)
-    {
-        JumpDetails jump = new JumpDetails(target.targetPosition);
-        jump.source = source;
-        while (!jump.Update(Time.time)) yield return null;
-        CustomEvents.FireJumpEnd(source, jump);
     }
 
     [Fact]
