@@ -141,7 +141,8 @@ public static class Scenes
         body.transform.position = position;
         Rigidbody rigidbody = body.AddComponent<Rigidbody>();
         rigidbody.constraints = RigidbodyConstraints.FreezeRotation;
-        rigidbody.mass = 1;
+        // The mass that the impulse handlers' values are sized for (the ice skate's jump impulse 320 gives its maxJumpSpeed 9).
+        rigidbody.mass = 35;
         CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
         capsule.radius = 0.5f;
         capsule.height = 2f;
@@ -161,6 +162,8 @@ public static class Scenes
         rig.characterCollisionOffset = collisionOffset;
         rig.characterHeightTransform = height;
         rig.characterVisibleTargetTransform = Child("Visible Target", model.transform, new Vector3(0, 1, 0));
+        // The blob shadow under the character, which a sled ride hands to the sled.
+        Child("Shadow", model.transform, new Vector3(0, 2, 0)).gameObject.AddComponent<Projector>();
 
         Transform surface = Child("Surface", root, position);
         surface.gameObject.AddComponent<TerrainSurfaceTypeProvider>();
@@ -222,6 +225,10 @@ public static class Scenes
         ui.defaultActionTexture = new Texture2D(2, 2);
         ui.jumpTexture = new Texture2D(2, 2);
         ui.actionButtonPad = rig.actionButtonPad;
+        // The pads show and hide through their animators.
+        ui.dpadButtonEnableDisableAnimator = dpad.gameObject.AddComponent<Animator>();
+        ui.actionButtonEnableDisableAnimator = rig.actionButtonPad.gameObject.AddComponent<Animator>();
+        ui.secondaryActionEnableDisableAnimator = rig.secondaryActionButtonPad.gameObject.AddComponent<Animator>();
         ui.dPadJoystick = dpad;
 
         GameObject menu = UiObject<RectTransform>("Hamburger Menu Panel", canvas.transform, new Vector2(200, 360), new Vector2(400, 720)).gameObject;

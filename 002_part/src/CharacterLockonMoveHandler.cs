@@ -152,7 +152,7 @@ public class CharacterLockonMoveHandler : CharacterBaseMoveHandler, ICharacterOr
 
         // The force scales with speedFactor, and the velocity is then capped to maxMoveSpeed times
         // the same factor, so the body slows as it nears the target.
-        body.AddForce(moveDir * moveForce);
+        body.AddForce(moveDir * moveForce, ForceMode.Acceleration);
         if (body.velocity.magnitude > moveSpeed) {
             body.velocity = body.velocity.normalized * moveSpeed;
         }

@@ -11,6 +11,21 @@ public static class GameStart
         return BootIntoEverest();
     }
 
+    // Starts the game from the boot scene into an everest level holding the ground (at a height above the world
+    // origin), the rig and the job's pieces.
+    public static PhysicalCharacterCameraRigController StartEverest(System.Action pieces, float height = 0)
+    {
+        Scenes.FreshPlayer();
+        Engine.RegisterScene(GameState.EverestLevel, delegate
+        {
+            new GameObject("Sun").AddComponent<Light>();
+            Scenes.Ground("Ground", new Vector3(0, height - 0.5f, 0), new Vector3(100, 1, 100));
+            Scenes.ComposeRig(Vector3.up * height);
+            pieces();
+        });
+        return BootIntoEverest();
+    }
+
     // For a fresh player whose scenes are registered.
     public static PhysicalCharacterCameraRigController BootIntoEverest()
     {

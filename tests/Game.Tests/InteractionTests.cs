@@ -6,24 +6,10 @@ using Networking.Data.Structures;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static GameStart;
 
 public class InteractionTests
 {
-    // Starts the game from the boot scene into an everest level holding the ground (at a height above the world
-    // origin), the rig and the job's pieces.
-    static PhysicalCharacterCameraRigController Everest(Action pieces, float height = 0)
-    {
-        Scenes.FreshPlayer();
-        Engine.RegisterScene(GameState.EverestLevel, delegate
-        {
-            new GameObject("Sun").AddComponent<Light>();
-            Scenes.Ground("Ground", new Vector3(0, height - 0.5f, 0), new Vector3(100, 1, 100));
-            Scenes.ComposeRig(Vector3.up * height);
-            pieces();
-        });
-        return GameStart.BootIntoEverest();
-    }
-
     static Transform Place(string name, Vector3 position, float yaw)
     {
         Transform t = new GameObject(name).transform;
@@ -42,7 +28,7 @@ public class InteractionTests
     {
         CircleObstacleBounds rock = null;
         Transform target = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             rock = Place("Rock", new Vector3(-0.3f, 0, 5), 0).gameObject.AddComponent<CircleObstacleBounds>();
             rock.localRadius = 1.5f;
@@ -77,7 +63,7 @@ public class InteractionTests
     {
         const float h = 1000;
         Transform target = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             Transform box = Place("Box", new Vector3(0, h + 1, 5), 0);
             box.gameObject.layer = LayerMask.NameToLayer("EnvObjects");
@@ -215,7 +201,7 @@ public class InteractionTests
     {
         FlagPickupHandler flag = null;
         EverestFlag summitFlag = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             flag = Flag(new Vector3(0, 0, 4));
             summitFlag = Place("Everest Flag", new Vector3(-6, 1, 8), 0).gameObject.AddComponent<EverestFlag>();
@@ -311,7 +297,7 @@ public class InteractionTests
     {
         PhotoPickupHandler photo = null;
         SoundManagerBase sound = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             sound = Sound();
             Transform at = Place("Photo", new Vector3(0, 0, 4), 0);
@@ -351,7 +337,7 @@ public class InteractionTests
         CampFireStoryHandler story = null;
         FireStarter fire = null;
         DayNightManager sky = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             sky = DayNight();
             Animator yeti = PhysicalCharacterCameraRigController.Instance.characterAnimator;
@@ -399,7 +385,7 @@ public class InteractionTests
     {
         TentHandler tent = null;
         DayNightManager sky = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             sky = DayNight();
             Animator yeti = PhysicalCharacterCameraRigController.Instance.characterAnimator;
@@ -447,7 +433,7 @@ public class InteractionTests
         IcePlane ice = null;
         GateHandler gate = null;
         ActionAreaTrigger backside = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             Transform gateAt = Place("Gate", new Vector3(10, 0, 10), 0);
             gate = gateAt.gameObject.AddComponent<GateHandler>();
@@ -535,7 +521,7 @@ public class InteractionTests
         {
             InstrumentHandler drum = null;
             SoundManagerBase sound = null;
-            PhysicalCharacterCameraRigController rig = Everest(delegate
+            PhysicalCharacterCameraRigController rig = StartEverest(delegate
             {
                 sound = Sound();
                 drum = Drum(mode);
@@ -568,7 +554,7 @@ public class InteractionTests
     {
         SoundAreaHandler area = null;
         LoudspeakerHandler speaker = null;
-        Everest(delegate
+        StartEverest(delegate
         {
             area = Place("Sound Area", new Vector3(0, 0, 3), 0).gameObject.AddComponent<SoundAreaHandler>();
             area.gameObject.AddComponent<SphereCollider>().isTrigger = true;
@@ -592,7 +578,7 @@ public class InteractionTests
     public void ATranslateBubblePopsBurstsShowsItsTextAndComesBack()
     {
         TranslateBubble bubble = null;
-        Everest(delegate
+        StartEverest(delegate
         {
             Transform at = Place("Bubble", new Vector3(0, 0, 4), 0);
             Area(at.gameObject, 3);
@@ -633,7 +619,7 @@ public class InteractionTests
     public void AFacePoseAnimationEventSetsTheYetiFaceTile()
     {
         FacePoseHandler face = null;
-        PhysicalCharacterCameraRigController rig = Everest(delegate
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
         {
             Animator yeti = PhysicalCharacterCameraRigController.Instance.characterAnimator;
             AnimationClip worry = new AnimationClip("Worry", 1);

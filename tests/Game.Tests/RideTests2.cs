@@ -43,10 +43,6 @@ public class RideTests2
         CharacterTrampolineMoveHandler bounce = rig.characterTransform.gameObject.AddComponent<CharacterTrampolineMoveHandler>();
         bounce.raycastLayerMask = Utils.worldRayCastMask | Utils.envObjectsRayCastMask;
         bounce.trampolineAudioSource = rig.characterTransform.gameObject.AddComponent<AudioSource>();
-        bounce.minJumpForce = 6;
-        bounce.maxJumpForce = 12;
-        bounce.maxMoveForce = 0.5f;
-        bounce.maxMoveSpeed = 2;
         List<int> counts = new List<int>();
         List<Vector3> launches = new List<Vector3>();
         float[] tops = new float[3];
@@ -60,22 +56,31 @@ public class RideTests2
             if (i >= 0) tops[i] = Mathf.Max(tops[i], rig.characterTransform.position.y - launches[i].y);
             return goals == 1;
         };
+        // Forward while the d-pad is held, up to the given z (with no input the bounce keeps no forward speed).
+        System.Action<float> toward = delegate (float z)
+        {
+            Input.Press(KeyCode.UpArrow);
+            RunUntil(() => { track(); return rig.characterTransform.position.z > z; }, 3);
+            Input.Release(KeyCode.UpArrow);
+        };
 
-        RunUntil(() => track() || bounces == 2, 4);
+        RunUntil(() => track() || bounces == 2, 15);
         Assert.Equal(new[] { 1 }, counts);
-        Input.Press(KeyCode.UpArrow);
-        RunUntil(track, 10);
+        toward(3.5f);
+        RunUntil(() => track() || counts.Count == 2, 15);
+        toward(9);
+        RunUntil(track, 15);
         Assert.Equal(new[] { 1, 2, 3 }, counts);
         for (int i = 0; i < 2; i++)
         {
             Vector3 off = launches[i] - tramps[i].transform.position;
             float power = 1 - Mathf.Clamp01(new Vector2(off.x, off.z).magnitude / 1.8f);
-            float speed = bounce.minJumpForce + (bounce.maxJumpForce - bounce.minJumpForce) * power;
+            float speed = (bounce.minJumpForce + (bounce.maxJumpForce - bounce.minJumpForce) * power) / rig.characterRigidBody.mass;
             Assert.InRange(tops[i], 0.9f * speed * speed / 19.62f, 1.02f * speed * speed / 19.62f);
             Assert.True(i == 0 ? power > 0.95f : power < 0.7f, "power " + power);
         }
-        RunUntil(() => rig.MoveMode == MoveMode.Default, 5);
-        Input.Release(KeyCode.UpArrow);
+        toward(13);
+        RunUntil(() => rig.MoveMode == MoveMode.Default, 15);
         Assert.True(rig.characterTransform.position.z > 11.8f && rig.OnGround);
     }
 

@@ -165,26 +165,28 @@ public class WorldTests
     [Fact]
     public void IntroVideoHidesTheHudPlaysSkipsOnATapAndHandsBackTheHud()
     {
-        PhysicalCharacterCameraRigController rig = Everest();
+        // The intro is a piece of the level, starting with it.
+        IntroVideoManager intro = null;
+        Vector2 menuButtonAt = Vector2.zero;
+        PhysicalCharacterCameraRigController rig = GameStart.StartEverest(delegate
+        {
+            PhysicalCharacterCameraRigController level = PhysicalCharacterCameraRigController.Instance;
+            intro = new GameObject("Intro").AddComponent<IntroVideoManager>();
+            intro.sourceMedia = new GameObject("Intro Video").AddComponent<MediaPlayerCtrl>();
+            intro.actionButton = (RectTransform)level.actionButtonPad.transform;
+            intro.dPad = (RectTransform)level.dpadJoystick.transform;
+            intro.minimap = Scenes.UiObject<RectTransform>("Minimap", level.uiManager.transform, new Vector2(1180, 620), new Vector2(200, 200));
+            intro.hamburgerMenuButton = (RectTransform)level.uiManager.hamburgerMenuButton.transform;
+            intro.blackout = Object.FindObjectOfType<Blackout>();
+            intro.pointerManager = Scenes.UiObject<IntroVideoPointerManager>("Intro Tap", level.uiManager.transform, new Vector2(640, 360), new Vector2(1280, 720));
+            intro.pointerManager.manager = intro;
+            menuButtonAt = intro.hamburgerMenuButton.anchoredPosition;
+        });
         UIControlsManager ui = rig.uiManager;
-        RectTransform minimap = Scenes.UiObject<RectTransform>("Minimap", ui.transform, new Vector2(1180, 620), new Vector2(200, 200));
-        IntroVideoManager intro = new GameObject("Intro").AddComponent<IntroVideoManager>();
-        intro.sourceMedia = new GameObject("Intro Video").AddComponent<MediaPlayerCtrl>();
-        intro.actionButton = (RectTransform)rig.actionButtonPad.transform;
-        intro.dPad = (RectTransform)rig.dpadJoystick.transform;
-        intro.minimap = minimap;
-        intro.hamburgerMenuButton = (RectTransform)ui.hamburgerMenuButton.transform;
-        intro.blackout = Object.FindObjectOfType<Blackout>();
-        intro.pointerManager = Scenes.UiObject<IntroVideoPointerManager>("Intro Tap", ui.transform, new Vector2(640, 360), new Vector2(1280, 720));
-        intro.pointerManager.manager = intro;
-        // As in the level, the pads show and hide through their animators, so only the intro touches the images.
-        ui.dpadButtonEnableDisableAnimator = ui.dpadIcon.gameObject.AddComponent<Animator>();
-        ui.actionButtonEnableDisableAnimator = ui.actionBackground.gameObject.AddComponent<Animator>();
         int ended = 0;
         CustomEvents.IntroVideoEnded += delegate { ended++; };
-        Vector2 menuButtonAt = intro.hamburgerMenuButton.anchoredPosition;
 
-        Engine.RunFor(2);
+        Engine.RunFor(1.5f);
         Assert.True(intro.sourceMedia.IsPlaying);
         Assert.True(intro.hamburgerMenuButton.anchoredPosition.x < 0 && !ui.dpadIcon.enabled && !ui.actionIcon.enabled);
         Assert.Equal(0f, AudioListener.volume);
