@@ -179,7 +179,7 @@ public class Sequence<T> : ISequence<T>, ISequenceState, ISequenceContext
     {
         get
         {
-            return elementStartTime;
+            return elementStartTime - sequenceStartTime;
         }
     }
     
@@ -239,8 +239,7 @@ public class Sequence<T> : ISequence<T>, ISequenceState, ISequenceContext
         elementProgress = 0;
 
         isElementFirst = true;
-        // A single element is both first and last. isElementFirst and isElementLast are not
-        // updated as later elements start.
+        // A single element is both first and last.
         isElementLast = elements.Count == 1;
 
         // Recomputed on each run so elements added through AddElement are counted.
@@ -307,6 +306,8 @@ public class Sequence<T> : ISequence<T>, ISequenceState, ISequenceContext
                     elementEllapsed = (Time.time - elementStartTime);
                     elementProgress = Mathf.Clamp01(elementEllapsed / curElement.Length);
 
+                    isElementFirst = false;
+                    isElementLast = curElementIndex == elements.Count - 1;
                     curElement.ElementStart(this, state);
                     // At most one element advances per step, so a long frame spreads several short
                     // elements over several steps.

@@ -282,7 +282,7 @@ public class ScriptingTests
             foreach (float length in new float[] { 0.375f, 0.625f, 0.25f })
             {
                 SequenceElement<string> e = sequence.AddElement("e" + F(length), length);
-                e.ElementStartEvent += (c, s) => log.Add(e.Name + " starts at " + F(c.SequenceState.ElementStartTime - c.SequenceState.SequenceStartTime) + " in frame " + F(Time.time));
+                e.ElementStartEvent += (c, s) => log.Add(e.Name + (c.SequenceState.IsElementFirst ? " first" : "") + (c.SequenceState.IsElementLast ? " last" : "") + " starts at " + F(c.SequenceState.ElementStartTime) + " in frame " + F(Time.time));
                 e.ElementEndEvent += (c, s) => log.Add(e.Name + " ends in frame " + F(Time.time));
             }
             sequence.SequenceEndEvent += (c, s) => log.Add("done in frame " + F(Time.time));
@@ -292,11 +292,11 @@ public class ScriptingTests
             // Frames are 0.25 long: an element ends in the first frame at or after its nominal end, and the next one
             // is timed from that end (0.375, then 1.0), not from the frame that noticed it.
             Assert.Equal(new List<string> {
-                "e0.375 starts at 0 in frame 0.25",
+                "e0.375 first starts at 0 in frame 0.25",
                 "e0.375 ends in frame 0.75",
                 "e0.625 starts at 0.375 in frame 0.75",
                 "e0.625 ends in frame 1.25",
-                "e0.25 starts at 1 in frame 1.25",
+                "e0.25 last starts at 1 in frame 1.25",
                 "e0.25 ends in frame 1.5",
                 "done in frame 1.5",
             }, log);
