@@ -70,6 +70,8 @@ public class PC2Behavior : PointOfInterestBase
 				{
 					meshAnimator.ResetToAnimation(popup, loop);
 					meshAnimator.HideWhenAnimationCompletes = false;
+					visible = true;
+					thisRenderer.enabled = true;
 				}
 				else
 				{
@@ -90,12 +92,9 @@ public class PC2Behavior : PointOfInterestBase
 		meshAnimator = new PC2MeshAnimator();
 		meshAnimator.Load(pc2Name, mesh, 0.00001f);
 
-		// The popup starts with null as its second animation, unlike the Show setter, which passes
-		// loop.
-		meshAnimator.ResetToAnimation(PC2Behavior.popup, null);
+		// Starts shown, so a pin already beyond hideDistance goes down on the first Update.
+		Show = true;
 		meshAnimator.AnimationComplete += meshAnimator_AnimationComplete;
-
-		visible = true;
 	}
 
 	void meshAnimator_AnimationComplete(AnimationDef complete, AnimationDef next, bool hideWhenComplete)

@@ -578,7 +578,7 @@ public class WorldViewTests
     }
 
     [Fact]
-    public void APC2PinPopsUpLoopsAndGoesDown()
+    public void APC2PinPopsUpLoopsGoesDownAndPopsUpAgain()
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
         rig.cameraObject.gameObject.SetActive(false);
@@ -587,6 +587,8 @@ public class WorldViewTests
         PC2Behavior pin = PC2Object<PC2Behavior>("flag_02", Vector3.zero);
         pin.sharedProperties = new GameObject("Shared").AddComponent<SharedProperties>();
         pin.gameObject.SetActive(true);
+        PC2Behavior far = PC2Object<PC2Behavior>("flag_02", new Vector3(0, 0, 1000));
+        far.gameObject.SetActive(true);
         Engine.Step();
         Assert.Equal(57f, Frame(pin));
         // The popup runs frames 57 to 145 at 24 frames a second times 1.5.
@@ -596,10 +598,18 @@ public class WorldViewTests
         Assert.InRange(Frame(pin), 145, 192);
         Engine.RunFor(3f);
         Assert.InRange(Frame(pin), 145, 192);
+        // The pin beyond hideDistance from the start has popped up and gone down.
+        Assert.Equal(240f, Frame(far));
+        Assert.False(far.visible);
         camera.transform.position = new Vector3(0, 0, -2000);
         Engine.RunFor(3f);
         Assert.Equal(240f, Frame(pin));
         Assert.False(pin.visible);
         Assert.False(pin.GetComponent<Renderer>().enabled);
+        camera.transform.position = new Vector3(0, 0, -100);
+        Engine.Step();
+        Assert.InRange(Frame(pin), 57, 58);
+        Assert.True(pin.visible);
+        Assert.True(pin.GetComponent<Renderer>().enabled);
     }
 }
