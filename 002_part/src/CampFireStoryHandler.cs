@@ -198,14 +198,13 @@ public class CampFireStoryHandler : MonoBehaviour, ITriggerReceiver, IActionButt
         }
 
 
-        // Restores the FOV even when the sequence is cut short by standing.
-        targetFOV = startingFOV;
-        // This is somewhat redundant, but we need to check this to make sure that we clear the
-        // camera target when the story ends
-        if ( storyState == StoryState.Standing || storyState == StoryState.Complete )
+        // The last shot holds until the story ends; then the FOV and camera target are restored.
+        while ( storyState != StoryState.Standing && storyState != StoryState.Complete )
         {
-            cameraTarget = null;
+            yield return null;
         }
+        targetFOV = startingFOV;
+        cameraTarget = null;
     }
 
     public IEnumerator FadeOutAndStopAudioSource( AudioSource source, float timeToOut )

@@ -335,6 +335,7 @@ public class InteractionTests
     public void TheCampfireStorySitsThePlayerIntoTheNightLightsTheFireAndTheActionButtonStandsUpIntoMorning()
     {
         CampFireStoryHandler story = null;
+        Camera shot = null;
         FireStarter fire = null;
         DayNightManager sky = null;
         PhysicalCharacterCameraRigController rig = StartEverest(delegate
@@ -349,8 +350,12 @@ public class InteractionTests
             story.animationCueTransform = Under<Transform>("Seat", campfire, new Vector3(0, 0, -2));
             story.audioSourceVO = story.gameObject.AddComponent<AudioSource>();
             story.audioSourceAmbient = Under<AudioSource>("Ambience", campfire, Vector3.zero);
-            story.storyClips = new[] { Clip("story", 30) };
-            story.ambientClips = new[] { Clip("crackle", 30) };
+            story.storyClips = new[] { Clip("story", 30), Clip("story 2", 30) };
+            story.ambientClips = new[] { Clip("crackle", 30), Clip("crackle", 30) };
+            // The first story has two shots, the second one none.
+            shot = Under<Camera>("Shot 2", campfire, new Vector3(3, 2, 0));
+            shot.fieldOfView = 35;
+            story.sequence1 = new[] { new CameraTrigger { camera = Under<Camera>("Shot 1", campfire, new Vector3(0, 3, 4)) }, new CameraTrigger { camera = shot, startFrame = 24, snapToCamera = true } };
             story.sequence1Animator = Under<Animator>("Sequence 1", campfire, Vector3.zero);
             story.sequence2Animator = Under<Animator>("Sequence 2", campfire, Vector3.zero);
             fire = Under<FireStarter>("Fire", campfire, Vector3.zero);
@@ -370,6 +375,9 @@ public class InteractionTests
         Assert.Equal(0f, sky.Daytime, 2);
         Assert.True(sky.DayNightFactor < 0.1f);
         Assert.False(Walks(rig));
+        // The last shot holds, at its own FOV, until the story ends.
+        Assert.Equal(35f, Camera.main.fieldOfView);
+        Assert.True(Vector3.Distance(Camera.main.transform.position, shot.transform.position) < 0.01f);
 
         Tap(KeyCode.Space);
         Assert.True(rig.characterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Stand Up"));
@@ -378,6 +386,16 @@ public class InteractionTests
         Assert.Equal(0.4f, sky.Daytime, 2);
         Assert.False(story.audioSourceVO.isPlaying);
         Assert.True(Walks(rig));
+        Assert.Equal(60f, Camera.main.fieldOfView);
+
+        // The next story has no shots and keeps the default camera.
+        Hold(KeyCode.DownArrow, () => story.GetComponent<ActionAreaTrigger>().playerInArea, 5);
+        Tap(KeyCode.Space);
+        // Turning round to face the fire again takes the lock-on about 18 seconds.
+        Until(() => story.audioSourceVO.clip.name == "story 2", 20);
+        Engine.RunFor(2f);
+        Assert.Equal(60f, Camera.main.fieldOfView);
+        Assert.True(Vector3.Distance(Camera.main.transform.position, shot.transform.position) > 1f);
     }
 
     [Fact]
