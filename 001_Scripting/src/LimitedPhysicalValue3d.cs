@@ -88,13 +88,13 @@ public class LimitedPhysicalValue3d{
 	{
 		previousValue = value;
 		
-		// Overwrites the stored acceleration, so later Update(bool) calls reuse the last value
-		// that was applied.
-		this.acceleration = ClampLength(acceleration, maxAccelerationMagnitude);
+		// Clamps the applied acceleration without overwriting the stored one, so Update(bool) and
+		// the scaled Update keep using the value set through Acceleration.
+		Vector3 applied = ClampLength(acceleration, maxAccelerationMagnitude);
 		
 		value += velocity*timeStep;//this is basically a) the euler method and b) verlet since we use current velocity to calculate updated position
 		
-		velocity += this.acceleration*timeStep;//updated velocity is used for next position computation. 
+		velocity += applied*timeStep;//updated velocity is used for next position computation. 
 		
 		velocity = ClampLength(velocity, maxVelocityMagnitude);
 		
