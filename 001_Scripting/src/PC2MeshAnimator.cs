@@ -333,11 +333,14 @@ public class PC2MeshAnimator
 		// Frames since start at fps; 0.1 seconds at 24 fps gives t 2.4 and frame offset 2.
 		float t = currentTime / (1.0f / fps);
 		currentFrameOffset = (int)t;
-		// Completion fires on every update past the end, including for looping clips, and keeps
-		// firing for a non looping clip with nothing queued.
+		// Completion fires once when the end is passed; a looping clip wraps its time so it fires
+		// again on each pass.
 		if (currentFrameOffset + startAnim > endAnim)
 		{
-			FireAnimationComplete(currentAnimation, nextAnimation, _hideWhenAnimationCompletes);
+			if ((int)((currentTime - Time.deltaTime * animSpeed) / (1.0f / fps)) + startAnim <= endAnim)
+			{
+				FireAnimationComplete(currentAnimation, nextAnimation, _hideWhenAnimationCompletes);
+			}
 
 			if (nextAnimation != null)
 			{
@@ -355,6 +358,11 @@ public class PC2MeshAnimator
 			else if (_hideWhenAnimationCompletes)
 			{
 				renderer.enabled = false;
+			}
+
+			if (loop)
+			{
+				currentTime %= animFrames / fps;
 			}
 		}
 			
