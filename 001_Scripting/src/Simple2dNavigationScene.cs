@@ -71,13 +71,18 @@ public class Simple2dNavigationScene : INavigationScene
             distances = new float[obstacles.Count];
         }
 
+        int enabledCount = 0;
         for (int i=0; i < obstacles.Count; ++i)
         {
             distances[i] = Vector3.Distance(pt, obstacles[i].NavSpacePosition);
+            if (obstacles[i].Enabled)
+            {
+                ++enabledCount;
+            }
         }
 
-        // Capped by both sizes, e.g. 3 slots and 5 obstacles gives 3 results.
-        int n = Mathf.Min(results.Length, obstacles.Count);
+        // Capped by both sizes, e.g. 3 slots and 5 enabled obstacles gives 3 results.
+        int n = Mathf.Min(results.Length, enabledCount);
         for (int i = 0; i < n; ++i)
         {
             results[i] = GetMinDistanceBounds(true);
