@@ -35,7 +35,7 @@ public class SmoothedValue{
 		lastValue = value;
 		// An empty filter array throws here.
 		float acc = value*filter[filter.Length-1];
-		float timeDeltaSum = timeDelta;
+		float timeDeltaSum = timeDelta*filter[filter.Length-1];
 		if(weightByTimeDeltas)
 			acc *= timeDelta;
 		for(int i = 0;i<filter.Length-1;i++){
@@ -43,9 +43,8 @@ public class SmoothedValue{
 			timeDeltas[i] = timeDeltas[i+1];
 			if(weightByTimeDeltas){
 				acc += values[i]*timeDeltas[i]*filter[i];
-				// timeDeltaSum adds the current delta once per slot instead of the stored deltas,
-				// so it equals length times timeDelta.
-				timeDeltaSum += timeDelta;
+				// timeDeltaSum adds each stored delta times its filter weight.
+				timeDeltaSum += timeDeltas[i]*filter[i];
 			}else{
 				acc += values[i]*filter[i];
 			}
@@ -56,7 +55,7 @@ public class SmoothedValue{
 		// filter.Length samples.
 		smoothedValue = acc/filterSum;
 		if(weightByTimeDeltas)
-			smoothedValue /= timeDeltaSum;
+			smoothedValue = acc/timeDeltaSum;
 		return smoothedValue;
 	}
 }
