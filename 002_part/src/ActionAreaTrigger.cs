@@ -264,7 +264,7 @@ public class ActionAreaTrigger : MonoBehaviour, IActionButtonHandler, ISecondary
 
 	public void Tap()
 	{
-		if (playerInArea)
+		if (playerInArea && TriggerActive)
 		{
 			Trigger();
 		}

@@ -84,6 +84,14 @@ public class LoopTests
         EventSystem.PointerUp(0, onSign);
         Engine.RunFor(0.5f);
         Assert.Equal(3, log.opened);
+
+        // An area switched off ignores taps as it ignores the action button.
+        onAction.TriggerActive = false;
+        EventSystem.PointerDown(rig.lookAroundDragHandler.gameObject, 0, onSign);
+        Engine.Step();
+        EventSystem.PointerUp(0, onSign);
+        Engine.RunFor(0.5f);
+        Assert.Equal(3, log.opened);
     }
 
     [Fact]
