@@ -254,6 +254,7 @@ public class BuildingEnterHandler : MonoBehaviour, ITriggerReceiver, ICharacterH
 			SetSelectedTransforms(this.context.CharacterTransform.position);
 			CustomEvents.FireLockOn(gameObject, new LockTarget(selectedLockOnTransform, true, true, null, false, true));
 		} else {
+			selectedEndTransform = endTransform;
 			StartCoroutine(EnterCoroutine(GlobalInterfaces.Instance.RigidBodyCharacterUpdateContext, GlobalInterfaces.Instance.InputStack, endScalePercent, scaleEaseType, scaleEaseDir));
 		}
 	}

@@ -217,6 +217,16 @@ public class WorldViewTests
         RunUntil(() => !photosphere.Transitioning, 3f);
         Assert.Equal(Vector3.one, rig.characterTransform.localScale);
         Assert.True(rig.characterRigidBody.useGravity);
+
+        // A building without a lock-on transform enters straight away.
+        UnityEngine.Object.Destroy(building);
+        BuildingEnterHandler shed = Area("Shed", rig.characterRigidBody.position).AddComponent<BuildingEnterHandler>();
+        shed.photosphereToLoad = "summit";
+        shed.endTransform = building.endTransform;
+        Engine.RunFor(0.1f);
+        Tap(KeyCode.Space);
+        RunUntil(() => photosphere.InPhotosphere, 3f);
+        Assert.True(rig.characterTransform.localScale.x < 0.5f, "shrunk to " + rig.characterTransform.localScale.x);
     }
 
     [Fact]
