@@ -69,8 +69,8 @@ public class CharacterJetpackController : CharacterPhysicsController {
     horizontalVelocity = body.velocity;
     // The cap scales with stick input. At 0.5 input and maxMoveSpeed 8, speed is held to 4. At
     // zero input the cap is 0.
-    if (horizontalVelocity.magnitude > Mathf.Abs(maxMoveSpeed) * moveInputScale) {
-      horizontalVelocity = horizontalVelocity.normalized * maxMoveSpeed * moveInputScale;
+    if (horizontalVelocity.magnitude > Mathf.Abs(maxMoveSpeed * moveInputScale)) {
+      horizontalVelocity = horizontalVelocity.normalized * Mathf.Abs(maxMoveSpeed * moveInputScale);
     }
     
 
@@ -79,8 +79,8 @@ public class CharacterJetpackController : CharacterPhysicsController {
       if (speedY > maxYSpeed) {
         speedY = maxYSpeed;
       }
-      if (speedY < -maxFallingSpeed) {
-        speedY = -maxFallingSpeed;
+      if (speedY < -Mathf.Abs(maxFallingSpeed)) {
+        speedY = -Mathf.Abs(maxFallingSpeed);
       }
     } else {
       speedY = horizontalVelocity.y;
