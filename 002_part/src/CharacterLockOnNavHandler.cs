@@ -192,6 +192,12 @@ public class CharacterLockOnNavHandler : CharacterBaseMoveHandler
             cameraMoveLinearProgress = 0.9999999f;
         }
 
+        // Without a target rotation, the facing the walk arrived with is kept.
+        if (!useTargetRotation)
+        {
+            destinationRotation = CurrentRotation;
+        }
+
         // The start pose and time for the timed rotation in UpdateCharacterOrientation.
         posReachedQuat = CurrentRotation;
         posReachedTime = Time.time;
@@ -254,7 +260,7 @@ public class CharacterLockOnNavHandler : CharacterBaseMoveHandler
             return body.transform.rotation;
         }
 
-        if (bodyFacingDestination)
+        if (bodyFacingDestination && (useTargetRotation || pathDestinationReached))
         {
             return destinationRotation;
         }
@@ -361,6 +367,11 @@ public class CharacterLockOnNavHandler : CharacterBaseMoveHandler
         {
             // The ease branch above uses the same computation.
             destinationRotation = Utils.LookRotationUpPriority(lockTarget.TargetTransform.forward, GlobalInterfaces.Instance.RigidBodyCharacterUpdateContext.CharacterUpVector);
+            destinationRotationEuler = destinationRotation.eulerAngles;
+        }
+        else
+        {
+            destinationRotation = CurrentRotation;
             destinationRotationEuler = destinationRotation.eulerAngles;
         }
 

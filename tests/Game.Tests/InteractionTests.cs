@@ -52,6 +52,17 @@ public class InteractionTests
         Assert.True(closest >= 1.5f + 0.5f - 0.01f && leftmost > -0.05f, "closest " + closest + ", leftmost " + leftmost);
         Assert.True(Vector3.Distance(rig.characterTransform.position, target.position) < 0.05f, "at " + rig.characterTransform.position);
         Assert.True(Vector3.Angle(rig.characterTransform.forward, target.forward) < 1f);
+
+        // Without the target's rotation, the body turns along its walk and keeps that facing.
+        Transform side = Place("Side", new Vector3(6, 0, 10), 180);
+        CustomEvents.FireLockOn(source, new LockTarget(side, true, false));
+        Engine.RunFor(1f);
+        Assert.True(Vector3.Angle(rig.characterTransform.forward, Vector3.right) < 5f, "faces " + rig.characterTransform.forward);
+        for (int i = 0; i < 1200 && completed.Count == 1; i++) Engine.Step();
+        Engine.RunFor(0.5f);
+        Assert.Equal(2, completed.Count);
+        Assert.True(Vector3.Distance(rig.characterTransform.position, side.position) < 0.05f, "at " + rig.characterTransform.position);
+        Assert.True(Vector3.Angle(rig.characterTransform.forward, Vector3.right) < 5f, "faces " + rig.characterTransform.forward);
     }
 
     // The A* walk as a level using it holds it: the handler takes the world origin for the centre of the globe below
