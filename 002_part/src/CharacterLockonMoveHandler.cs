@@ -165,7 +165,7 @@ public class CharacterLockonMoveHandler : CharacterBaseMoveHandler, ICharacterOr
     /// direction at alignSpeed degrees per second.
     /// </summary>
     public override Quaternion UpdateCharacterOrientation(ICharacterUpdateContext context) {
-        if (bodyFacingDestination) {
+        if (bodyFacingDestination && (useTargetRotation || reachedDestination)) {
             return destinationRotation;
         }
 
@@ -214,6 +214,9 @@ public class CharacterLockonMoveHandler : CharacterBaseMoveHandler, ICharacterOr
     /// </summary>
     private IEnumerator DestinationCoroutine() {
         reachedDestination = true;
+        if (!useTargetRotation) {
+            destinationRotation = body.rotation;
+        }
         posReachedQuat = body.rotation;
         posReachedTime = Time.time;
         posReachedAngle =Quaternion.Angle(body.rotation, destinationRotation);

@@ -129,6 +129,16 @@ public class InteractionTests
         }
         Assert.Equal(new[] { source, straightSource }, completed);
         Assert.True(off < 0.05f && Vector3.Distance(rig.characterTransform.position, straight.TargetPosition) < 0.05f, "off " + off + ", at " + rig.characterTransform.position);
+
+        // Without the target's rotation, the body turns along its walk and keeps that facing.
+        LockTarget landmark = new LockTarget(Place("Landmark", rig.characterTransform.position + new Vector3(6, 0, 0), 0), true, false);
+        landmark.AvoidAStar = true;
+        CustomEvents.FireLockOn(source, landmark);
+        Engine.RunFor(1f);
+        Assert.True(Vector3.Angle(rig.characterTransform.forward, Vector3.right) < 10f, "faces " + rig.characterTransform.forward);
+        for (int i = 0; i < 1200 && completed.Count == 2; i++) Engine.Step();
+        Assert.Equal(3, completed.Count);
+        Assert.True(Vector3.Angle(rig.characterTransform.forward, Vector3.right) < 10f, "faces " + rig.characterTransform.forward);
     }
 
     static AudioClip Clip(string name, float seconds)
