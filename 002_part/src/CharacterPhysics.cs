@@ -391,7 +391,7 @@ public class CharacterPhysics : MonoBehaviour, IInputStateUpdater {
       return false;
     }
 
-    return true;
+    return moveEnabled;
   }
 
   private bool IsJumpComplete() {
