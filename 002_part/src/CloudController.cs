@@ -29,6 +29,7 @@ public class CloudController : MonoBehaviour {
 		// other clouds.
 		cloudMaterial = (Material)Object.Instantiate(cloudMaterial);
 		GetComponent<Renderer>().material = cloudMaterial;
+		particleAlpha = prevAlpha = cloudMaterial.GetFloat("_Alpha");
 
 		dayNightControl = GlobalInterfaces.Instance.DayNightControl;
 
