@@ -372,6 +372,12 @@ public class CompassCalibrationController : MonoBehaviour{
 
     void OnDisable() {
         Hide();
+        if (coroutineRunning) {
+            StopAllCoroutines();
+            CleanUpAll();
+            calibrationDialogGameObject.SetActive(false);
+            coroutineRunning = false;
+        }
     }
 
     /// <summary>
