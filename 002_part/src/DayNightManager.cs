@@ -126,7 +126,7 @@ public class DayNightManager : MonoBehaviour , IDayNighControl
                 MaterialMap p=materialMaps[j];
                 // Gradient textures are remembered whether or not any material has the property,
                 // so lookups work even with no matching material.
-                if(m.HasProperty(p.name)){
+                if(m!=null && m.HasProperty(p.name)){
                     m.SetTexture(p.name,p.texture);
                 }
 
