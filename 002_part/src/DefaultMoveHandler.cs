@@ -190,10 +190,10 @@ public class DefaultMoveHandler : MonoBehaviour, ICameraOffsetUpdater, IInputSta
         else
         {
             moveFlag = true;
-            // Dividing by the run-walk gap gives a blend above 1 whenever WalkingSpeed is
-            // non-zero. For example, walk 2 and run 6 at full speed give 6 / 4 = 1.5. This branch
+            // Subtracting WalkingSpeed before dividing by the run-walk gap keeps the blend between
+            // 0 and 1. For example, walk 2 and run 6 at full speed give (6 - 2) / 4 = 1. This branch
             // leaves the Moving flag to the state-change check below.
-            runVal = Mathf.Clamp(context.CharacterPositionTracker.velocityMag, context.WalkAnimationSpeeds.WalkingSpeed, context.WalkAnimationSpeeds.RunningSpeed) / moveRange;
+            runVal = (Mathf.Clamp(context.CharacterPositionTracker.velocityMag, context.WalkAnimationSpeeds.WalkingSpeed, context.WalkAnimationSpeeds.RunningSpeed) - context.WalkAnimationSpeeds.WalkingSpeed) / moveRange;
 
             context.CharacterAnimator.SetFloat("RunBlend", runVal);
 
