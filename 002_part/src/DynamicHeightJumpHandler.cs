@@ -476,12 +476,10 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 
 		SetTramp2DObstacleState (false);
 
+		// The chained jump starts after this pass stops handling; jumping stays true across
+		// bounces so no new ground jump can begin.
 		if (!landedOnTrampoline) {
 			jumping = false;
-		} else {
-			// The chained jump starts before this pass stops handling; jumping stays true across
-			// bounces so no new ground jump can begin.
-			StartCoroutine (JumpCoroutine (defaultJump, buttonInput, true, trampJumpFactor));
 		}
 		
 		inputStack.StopHandling (this as ICharacterHeightUpdater);
@@ -499,6 +497,10 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 		// play landing sfx
 		jumpAudioSource.clip = sfxJumpLand;
 		jumpAudioSource.Play ();
+
+		if (landedOnTrampoline) {
+			StartCoroutine (JumpCoroutine (defaultJump, buttonInput, true, trampJumpFactor));
+		}
 	}
 
 	private bool IsCoolingDown()
