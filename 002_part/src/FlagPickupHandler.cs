@@ -40,7 +40,9 @@ public class FlagPickupHandler : MonoBehaviour, ITriggerReceiver, ISecondaryActi
 			trigger = GetComponent<ActionAreaTrigger>();
 		}
 
-		lockOnSpawnParent = lockOnTransform.parent;
+		if(lockOnSpawnParent == null) {
+			lockOnSpawnParent = lockOnTransform.parent;
+		}
 
 		inputStack = GlobalInterfaces.Instance.InputStack;
 		context = GlobalInterfaces.Instance.CharacterUpdateContext;
@@ -187,6 +189,10 @@ public class FlagPickupHandler : MonoBehaviour, ITriggerReceiver, ISecondaryActi
 
 		// mark collider as off
 		if(node ["attachedToPlayer"].AsBool) {
+			// The persistence may load before this flag's Start has run.
+			if(inputStack == null) {
+				Start();
+			}
 			SetCollisionState (false);
 			holdingFlag = true;
 			trigger.enabled = false;

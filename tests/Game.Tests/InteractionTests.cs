@@ -279,6 +279,27 @@ public class InteractionTests
         Assert.True(summitFlag.transform.GetChild(0).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Poke"));
     }
 
+    [Fact]
+    public void AFlagSavedInHandComesBackInHandWhenItsPersistenceStartsFirst()
+    {
+        FlagPickupHandler flag = null;
+        PhysicalCharacterCameraRigController rig = StartEverest(delegate
+        {
+            PlayerPrefs.SetString("plantable_flags::" + GameState.EverestLevel, "[{\"name\":\"summit\",\"discovered\":true,\"px\":0,\"py\":0,\"pz\":4,\"rx\":0,\"ry\":0,\"rz\":0,\"rw\":1,\"attachedToPlayer\":true}]");
+            new GameObject("Early Flag Persistance").AddComponent<FlagPersistance>();
+            flag = Flag(new Vector3(0, 0, 4));
+            UnityEngine.Object.DestroyImmediate(GameObject.Find("Flag Persistance"));
+        });
+        Transform root = flag.transform.parent, spawnPoint = GameObject.Find("Flag Spawn Point").transform;
+        Assert.Equal(flag.playerAttachPoint, root.parent);
+        Assert.True(rig.IsCarryingItem);
+        Engine.RunFor(1f);
+        Tap(KeyCode.LeftShift);
+        Engine.RunFor(3f);
+        Assert.Equal(spawnPoint, root.parent);
+        Assert.False(rig.IsCarryingItem);
+    }
+
     static float Background(UnityEngine.Audio.AudioMixer mixer)
     {
         float volume;
