@@ -48,8 +48,8 @@ public class IcePlane : MonoBehaviour
 
 	void OnEnable()
 	{
-		// Each valve change starts a new coroutine without stopping running ones, so overlapping
-		// rises and falls can both write the position in the same frame.
+		// Each valve change stops running coroutines before starting a new one, so only one
+		// rise or fall writes the position at a time.
 		CustomEvents.WaterValueStateChange += CustomEvents_WaterValueStateChange;
 	}
 	
@@ -92,9 +92,6 @@ public class IcePlane : MonoBehaviour
 		}
 
 		startTime = Time.time;
-		// Set before the shader blend, so a valve event during the blend takes the already-ice
-		// path.
-		isIce = true;
 		while (true) {
 			float p = Mathf.Clamp01((Time.time - startTime) / iceOverTime);
 			if (meshRenderer != null)
@@ -113,6 +110,8 @@ public class IcePlane : MonoBehaviour
 			}
 		}
 
+		// Set after the shader blend, so a valve event that stops the blend blends again.
+		isIce = true;
 		StartCoroutine(IceSlowFall(lowerTime));
 	}
 
@@ -228,6 +227,7 @@ public class IcePlane : MonoBehaviour
 
 	void CustomEvents_WaterValueStateChange(bool valveState)
 	{
+		StopAllCoroutines();
 		if (valveState) {
 			if (isIce) {
 				StartCoroutine(IceRiseAlreadyIceCoroutine(valveState, length));
