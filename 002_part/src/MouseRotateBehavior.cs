@@ -138,11 +138,11 @@ public class MouseRotateBehavior : MonoBehaviour
 					if (hitResult==true)
 					{
 					mouseDragVelocity = displacement/Time.deltaTime;
-                    // The angle between the grabbed point and the current point, seen from the
+                    // The angle between the previous frame's point and the current point, seen from the
                     // origin, is taken as the rotation; the globe is assumed centred at the
                     // origin.
-                    float angleMoved = Vector3.Angle(downPt.normalized, hit.point.normalized);
-                        lastAxis = Vector3.Cross(downPt.normalized,hit.point.normalized);
+                    float angleMoved = Vector3.Angle(lastPt.normalized, hit.point.normalized);
+                        lastAxis = Vector3.Cross(lastPt.normalized,hit.point.normalized);
                         lastAxis.Normalize();
 							// Caps each frame's step at maxAnglePerUpdate degrees so a fast drag
 							// cannot jump.

@@ -381,6 +381,22 @@ public class WorldViewTests
             Object.Destroy(rotate);
             Engine.Step();
         }
+
+        // Held still after a drag, the globe stays where the drag left it.
+        globe.AddComponent<MouseRotateBehavior>();
+        Engine.Step();
+        Input.mousePosition = center;
+        Input.Press(KeyCode.Mouse0);
+        Engine.Step();
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.mousePosition = center + new Vector2(4 * i, 0);
+            Engine.Step();
+        }
+        Quaternion held = globe.transform.rotation;
+        Engine.RunFor(0.5f);
+        Input.Release(KeyCode.Mouse0);
+        Assert.True(Quaternion.Angle(held, globe.transform.rotation) < 0.01f, "turned while held still");
     }
 
     static T Template<T>(Transform prefabs, string name) where T : Component
