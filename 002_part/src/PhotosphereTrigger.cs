@@ -102,8 +102,9 @@ public class PhotosphereTrigger : MonoBehaviour, ITriggerReceiver
 			animationTrigger = true;
 			meshAnimator.ResetToAnimation(downTubeAnimation, null);
 			if(triggerOn) {
-				// Unlike the air-progress path, this one does not set
+				// Like the air-progress path, this one sets
 				// GameState.Instance.photosphereToLoad before requesting the load.
+				GameState.Instance.photosphereToLoad = photosphereToLoad;
 				CustomEvents.FireLevelLoadRequest(levelToLoad, true, false, 0);
 			}
 		}
