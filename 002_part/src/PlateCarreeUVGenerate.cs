@@ -35,14 +35,14 @@ public class PlateCarreeUVGenerate : MonoBehaviour
 
     /// <summary>
     /// Latitude maps to V in 0..1 and longitude to U; e.g. the point (0,1,0) gives latitude pi/2
-    /// and V = 1. Asin keeps longitude within ±pi/2, so U stays in 0.25..0.75.
+    /// and V = 1. Atan2 gives longitude within ±pi, so U spans 0..1.
     /// </summary>
     public static Vector2 UVfromXYZ(Vector3 position) 
     {
         Vector3 pos = position.normalized;
         float radius = 1f;
         float latitude = Mathf.Asin(pos.y / radius);
-        float longitude = Mathf.Asin(pos.z / Mathf.Cos(latitude) / radius);
+        float longitude = Mathf.Atan2(pos.z, pos.x);
         return new Vector2((longitude + Mathf.PI) / (2.0f * Mathf.PI), (latitude + Mathf.PI / 2.0f) / Mathf.PI);
     }
 	
