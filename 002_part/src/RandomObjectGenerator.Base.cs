@@ -110,7 +110,9 @@ public class RandomObjectGeneratorBase
 
                 if (minDistanceToObjs != -1 && isWithinMinDistance(spawnPosition, avoidObjs, minDistanceToObjs))
                 {
-                    // Spacing rejections retry with no cap; if no spot fits, the loop never ends.
+                    // Spacing rejections drop the pixel and retry; once no pixel remains, the draw fails.
+                    probabilityMassSum -= sample.intensity;
+                    pixels.RemoveAt(pixelIndex);
                     i--;
                     continue; // Search fails on high variance. Retry and logn with EBST
                 }

@@ -519,6 +519,12 @@ public class WorldTests
             RandomObjectGeneratorBase.GenerateObjects(1, new object[] { new GameObject("Bush") }, parent, 1000, map, 1, 1, water);
             Assert.True(Vector3.Angle(parent.GetChild(0).position, dry) < 3, "seed " + seed + " placed a bush on water");
         }
+
+        // A spot too near an object to avoid is given up, and the draw ends when no spot is left.
+        Put<Transform>("Camp", parent.GetChild(0).position);
+        Assert.True(System.Threading.Tasks.Task.Run(() => RandomObjectGeneratorBase.GenerateObjects(2, new object[] { new GameObject("Bush") }, parent, 1000, map, 1, 1, null, 100)).Wait(10000), "the draw kept retrying");
+        Assert.Equal(1, parent.childCount);
+        Assert.True(Vector3.Angle(parent.GetChild(0).position, dry) > 3);
     }
 
     [Fact]
