@@ -204,7 +204,7 @@ public class RaycastPlayerTarget : MonoBehaviour, InputStateListener
             }
             Vector3 directionN = difference.normalized;
             // raycast
-            Vector3 raycastPosition = transform.position + directionN * desiredDistance;
+            Vector3 raycastPosition = transform.position + directionN * Mathf.Abs(desiredDistance);
             RaycastHit rah;
             if(Physics.Raycast(raycastPosition + Vector3.up * verticalRayOffset, Vector3.down, out rah, rayLength, rayCastMask))
             {
