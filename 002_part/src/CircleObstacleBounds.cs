@@ -37,9 +37,7 @@ public class CircleObstacleBounds : MonoBehaviour, INavigationBounds, ICircleNav
         get
         {
             //scale the local radius up or down
-            float scale = transform.localToWorldMatrix.GetColumn(1).magnitude;
-            // Scaled by the length of the Y column, so only the transform's Y scale affects the
-            // radius.
+            float scale = transform.localToWorldMatrix.GetColumn(0).magnitude;
             return localRadius*scale;
         }
     }

@@ -168,9 +168,9 @@ public class RectObstacleBounds : MonoBehaviour, INavigationBounds
 		
 		maxSize = Mathf.Max(xSize, zSize);
 		minSize = Mathf.Min(xSize, zSize);
-		// The scale is the length of the transform's y axis and is applied to both x and z. Only
+		// The scale is the length of the transform's x axis and is applied to both x and z. Only
 		// uniform scale on the xz plane is reflected.
-		localToWorldScale = transform.localToWorldMatrix.GetColumn(1).magnitude; //only want to scale width not height scale.
+		localToWorldScale = transform.localToWorldMatrix.GetColumn(0).magnitude; //only want to scale width not height scale.
 		float halfX = xSize / 2f;
 		float halfZ = zSize / 2f;
 		localPositions[0].Set(-halfX, 0, halfZ);
@@ -400,7 +400,7 @@ public class RectObstacleBounds : MonoBehaviour, INavigationBounds
 		}
 		
 		// Essentially the previous logic, but now it makes more sense.
-		float distToMove = moveRequest.distance - (deflectionMag * (1 - inverseSlowFactor + 1));
+		float distToMove = remainingDistance - deflectionMag;
 		Vector3 movementOrigin = res.deflectionVert + deflecionDir * collisionSkin + res.normal * collisionSkin;
 		Vector3 conclusion = movementOrigin + moveRequest.direction * distToMove;
 		

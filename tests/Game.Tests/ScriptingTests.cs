@@ -223,6 +223,32 @@ public class ScriptingTests
     }
 
     [Fact]
+    public void NavigationSceneStopsMovesAtScaledObstaclesAndSlidesOnlyTheSlowedLeftoverPastACorner()
+    {
+        Scenes.FreshPlayer();
+        GameObject wall = new GameObject("wall");
+        wall.transform.localScale = new Vector3(2f, 1f, 2f);
+        RectObstacleBounds rect = wall.AddComponent<RectObstacleBounds>();
+        rect.xSize = 2f;
+        rect.zSize = 2f;
+        GameObject rock = new GameObject("rock");
+        rock.transform.position = new Vector3(0f, 0f, 20f);
+        rock.transform.localScale = new Vector3(2f, 1f, 2f);
+        rock.AddComponent<CircleObstacleBounds>().localRadius = 1f;
+        NavigationWorld world = new GameObject("nav").AddComponent<NavigationWorld>();
+        Engine.Step();
+
+        // Head-on: stopped by the ground-scaled wall and rock plus the player radius (x = -2.5).
+        Vector3 end = world.NavigationScene.SafeMove(new MoveRequest(new Vector3(-6f, 0f, 0f), Vector3.zero, 0.5f), null);
+        Assert.True(end.x < -2.45f, "stopped at " + end);
+        end = world.NavigationScene.SafeMove(new MoveRequest(new Vector3(-6f, 0f, 20f), new Vector3(0f, 0f, 20f), 0.5f), null);
+        Assert.True(end.x < -2.45f, "stopped at " + end);
+        // Near the corner: past it by what is left of the slowed move, never beyond the move's own end.
+        end = world.NavigationScene.SafeMove(new MoveRequest(new Vector3(-8f, 0f, 2.3f), new Vector3(4f, 0f, 2.45f), 0.5f), null);
+        Assert.True(end.x < -2f && end.z > 2.5f, "ended at " + end);
+    }
+
+    [Fact]
     public void PointCacheAndVertMapAreReadFromTheirLayout()
     {
         string file = Path.Combine(Path.GetTempPath(), "scripting-" + Guid.NewGuid().ToString("N") + ".pc2");
