@@ -23,7 +23,7 @@ public class RigidBodyMover : MonoBehaviour {
         rb.freezeRotation = true;
         rb.useGravity = false;
     }
-    void Update()
+    void FixedUpdate()
     {
         // Apply a force that attempts to reach our target velocity
         Vector3 velocityChange = (targetVelocity - rb.velocity);
