@@ -79,12 +79,5 @@ public class ScreenFader : MonoBehaviour {
 		GetComponent<GUITexture>().enabled = true;
 		levelToLoad = level;
 		this.pushOnStack = pushOnStack;
-		
-		// The end event also fires on the next frame, before the fade-out finishes.
-		Utils.NextFrame(
-			delegate 
-			{
-				CustomEvents.FireLevelLoadTransitionEnd(level, pushOnStack);
-			});
 	}
 }
