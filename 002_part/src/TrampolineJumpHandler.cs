@@ -252,6 +252,10 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 
 			}
 
+			if ( !hit.HasValue && t >= 1f ) {
+				inAir = false;
+			}
+
 			lastTime = Time.time;
 			lastPosition = context.CharacterTransform.position;
 			
