@@ -32,7 +32,8 @@ public class TranslateBubble : MonoBehaviour, ITriggerReceiver, IActionButtonHan
 	IEnumerator PopCoroutine() {
 		// While not on a balloon, the action button is claimed during the pop so it does nothing
 		// meanwhile.
-		if ( !onBalloon ) {
+		bool claimedButton = !onBalloon;
+		if ( claimedButton ) {
 			inputStack.StartHandling((IActionButtonHandler)this);
 		}
 
@@ -49,7 +50,7 @@ public class TranslateBubble : MonoBehaviour, ITriggerReceiver, IActionButtonHan
 		textAnimator.gameObject.SetActive(true);
 		bubbleAnimator.SetTrigger("Pop");
 		yield return new WaitForSeconds(popSpriteDelay);
-		if ( !onBalloon ) {
+		if ( claimedButton ) {
 			inputStack.StopHandling((IActionButtonHandler)this);
 		}
 		bubbleAnimator.gameObject.SetActive(false);
