@@ -761,20 +761,16 @@ public class CustomEvents
 
 
 #region Valve Events
-	/// <summary>
-	/// The event and delegate are spelled WaterValue though the parameter is valveState; searches
-	/// must use the spelling as it stands.
-	/// </summary>
-	public delegate void WaterValueStateChangeDelegate( bool valveState );
+	public delegate void WaterValveStateChangeDelegate( bool valveState );
 	
-	public static event WaterValueStateChangeDelegate WaterValueStateChange;
-	public static void FireWaterValueStateChange( bool valveState )
+	public static event WaterValveStateChangeDelegate WaterValveStateChange;
+	public static void FireWaterValveStateChange( bool valveState )
 	{
-		if( Debug.isDebugBuild ) Debug.Log( "[Event] : WaterValueStateChange: " + valveState );
+		if( Debug.isDebugBuild ) Debug.Log( "[Event] : WaterValveStateChange: " + valveState );
 
-		if( WaterValueStateChange != null )
+		if( WaterValveStateChange != null )
 		{
-			WaterValueStateChange( valveState );
+			WaterValveStateChange( valveState );
 		}
 	}
 #endregion // Valve Events
@@ -937,11 +933,8 @@ public class CustomEvents
 #endregion Trampoline Props
 
 #region Gate Events
-	/// <summary>
-	/// This delegate is named GetStateDelegate yet is used for a state change notification.
-	/// </summary>
-	public delegate void GetStateDelegate( GameObject source, GateState state );
-	public static event GetStateDelegate GateStateChanged;
+	public delegate void GateStateChangedDelegate( GameObject source, GateState state );
+	public static event GateStateChangedDelegate GateStateChanged;
 	public static void FireGateStateChanged( GameObject source, GateState state )
 	{
 		if (GateStateChanged != null)
@@ -954,11 +947,7 @@ public class CustomEvents
 	public delegate void IntroVideoEndedDelegate( );
 	public static event IntroVideoEndedDelegate IntroVideoEnded;
 
-	/// <summary>
-	/// The raising method name ends in Changed while the event is IntroVideoEnded; callers must use
-	/// the name as it stands.
-	/// </summary>
-	public static void FireIntroVideoEndedChanged()
+	public static void FireIntroVideoEnded()
 	{
 		if (IntroVideoEnded != null)
 		{

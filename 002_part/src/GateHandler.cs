@@ -36,17 +36,17 @@ public class GateHandler : MonoBehaviour, ITriggerReceiver, IInputStateUpdater, 
     void OnEnable()
     {
         CustomEvents.LockOnComplete += new CustomEvents.LockOnCompleteDelegate(CustomEvents_LockOnComplete);
-        CustomEvents.WaterValueStateChange += new CustomEvents.WaterValueStateChangeDelegate(CustomEvents_WaterValueStateChange);
+        CustomEvents.WaterValveStateChange += new CustomEvents.WaterValveStateChangeDelegate(CustomEvents_WaterValveStateChange);
     }
 
     void OnDisable()
     {
         CustomEvents.LockOnComplete -= new CustomEvents.LockOnCompleteDelegate(CustomEvents_LockOnComplete);
-        CustomEvents.WaterValueStateChange -= new CustomEvents.WaterValueStateChangeDelegate(CustomEvents_WaterValueStateChange);
+        CustomEvents.WaterValveStateChange -= new CustomEvents.WaterValveStateChangeDelegate(CustomEvents_WaterValveStateChange);
 
     }
 
-    void CustomEvents_WaterValueStateChange(bool valveState)
+    void CustomEvents_WaterValveStateChange(bool valveState)
     {
         for (int i = 0; i < firstTimeTriggers.Length; i++)
         {

@@ -50,12 +50,12 @@ public class IcePlane : MonoBehaviour
 	{
 		// Each valve change stops running coroutines before starting a new one, so only one
 		// rise or fall writes the position at a time.
-		CustomEvents.WaterValueStateChange += CustomEvents_WaterValueStateChange;
+		CustomEvents.WaterValveStateChange += CustomEvents_WaterValveStateChange;
 	}
 	
 	void OnDisable()
 	{
-		CustomEvents.WaterValueStateChange -= CustomEvents_WaterValueStateChange;	
+		CustomEvents.WaterValveStateChange -= CustomEvents_WaterValveStateChange;	
 	}
 	
 	/// <summary>
@@ -225,7 +225,7 @@ public class IcePlane : MonoBehaviour
 		}
 	}
 
-	void CustomEvents_WaterValueStateChange(bool valveState)
+	void CustomEvents_WaterValveStateChange(bool valveState)
 	{
 		StopAllCoroutines();
 		if (valveState) {

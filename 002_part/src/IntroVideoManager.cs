@@ -131,7 +131,7 @@ public class IntroVideoManager : MonoBehaviour {
 
             AudioListener.volume = originalAudioVolume;
 
-            CustomEvents.FireIntroVideoEndedChanged();
+            CustomEvents.FireIntroVideoEnded();
 
         } else if (state == States.endFadeIn) {
             // Deactivating also runs OnDisable, which unsubscribes this handler.

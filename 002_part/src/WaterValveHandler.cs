@@ -81,7 +81,7 @@ public class WaterValveHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
                 StartCoroutine(Utils.PlaySoundAfterDelay(waterValveAudioSource, 17, 24));
 
                 // Always fires true, while valveOn toggles on every turn.
-                CustomEvents.FireWaterValueStateChange(true);
+                CustomEvents.FireWaterValveStateChange(true);
                 valveOn = !valveOn;
 
                 // targetIndex is -1 if the lock target isn't in animationTargets, which makes this

@@ -530,7 +530,7 @@ public class InteractionTests
             valve.gateHandler = gate;
         });
         List<bool> changes = new List<bool>();
-        CustomEvents.WaterValueStateChange += on => changes.Add(on);
+        CustomEvents.WaterValveStateChange += on => changes.Add(on);
         Hold(KeyCode.UpArrow, () => valve.GetComponent<ActionAreaTrigger>().playerInArea, 3);
         Tap(KeyCode.Space);
         Until(() => changes.Count > 0, 10);
