@@ -87,14 +87,14 @@ public class AggregatePath : INavPath
 
 		INavPath path = this.pathSegments[segI];
 
-		float myTemp = startDistance - lastSeg;
+		float segmentStartDistance = startDistance - lastSeg;
 
 		// let's actually move more than one segment
 
 		int iters = 0;
 
 		while (true) {
-			float dist = path.MoveByDistance(myTemp,
+			float dist = path.MoveByDistance(segmentStartDistance,
 		                           distanceToTravel,
 		                           out pos,
 		                           out direction,
@@ -113,7 +113,7 @@ public class AggregatePath : INavPath
 					path = pathSegments[segI];
 
 					// The carried-over remainder restarts at the beginning of the next segment.
-					myTemp = startDistance - lastSeg;
+					segmentStartDistance = startDistance - lastSeg;
 				} else {
 					// we're done...
 					return dist;

@@ -10,7 +10,7 @@ public class Simple2dNavigationScene : INavigationScene
 {
     List<INavigationBounds> obstacles = new List<INavigationBounds>();
 
-    INavigationBounds[] temp;
+    INavigationBounds[] overlapResults;
 
     // need distances cached incase allocs are an issue?
     float[] distances;
@@ -126,11 +126,11 @@ public class Simple2dNavigationScene : INavigationScene
     /// Reuses one scratch array for overlap results, reallocating only when the obstacle count
     /// changes so it can hold every obstacle.
     /// </summary>
-    void EnsureTempResultsAllocated()
+    void EnsureOverlapResultsAllocated()
     {
-        if (temp == null || temp.Length != obstacles.Count)
+        if (overlapResults == null || overlapResults.Length != obstacles.Count)
         {
-            temp = new INavigationBounds[obstacles.Count];
+            overlapResults = new INavigationBounds[obstacles.Count];
         }
     }
 
@@ -167,7 +167,7 @@ public class Simple2dNavigationScene : INavigationScene
     /// </summary>
     public Vector3 SafeMove(MoveRequest moveRequest, ITargetTransformContext context)
     {
-        EnsureTempResultsAllocated();
+        EnsureOverlapResultsAllocated();
 
         // The move segment is enclosed by a sphere at its midpoint with half its length as radius,
         // widened below by the player radius. A move of length 4 from the origin gives centre at 2
@@ -175,7 +175,7 @@ public class Simple2dNavigationScene : INavigationScene
         Vector3 center = moveRequest.diff * 0.5f + moveRequest.source;
         float centerRadius = moveRequest.distance * 0.5f;
 
-        int hits = SphereOverlapTest(center, centerRadius + moveRequest.playerRadius, temp);
+        int hits = SphereOverlapTest(center, centerRadius + moveRequest.playerRadius, overlapResults);
         if (hits == 0)
         {
             // no collision, no need to raycast this, but do it anyway, cant be more than 2d
@@ -183,7 +183,7 @@ public class Simple2dNavigationScene : INavigationScene
             return Utils.RaycastMoveWorldSpace(context.TargetTransform.position, moveRequest.diff, up);
         }
 
-        IntersectionResult intersection = GetClosestIntersection(moveRequest, temp, hits);
+        IntersectionResult intersection = GetClosestIntersection(moveRequest, overlapResults, hits);
        
         if (!intersection.hit)
         {
@@ -213,7 +213,7 @@ public class Simple2dNavigationScene : INavigationScene
         Vector3 startDest = moveRequest.dest;
         Vector3 startSource = moveRequest.source;
 
-        EnsureTempResultsAllocated();
+        EnsureOverlapResultsAllocated();
         int count = 0;
         // Caps the number of detours. Reaching it discards the planned segments and returns a
         // straight line instead.
@@ -224,7 +224,7 @@ public class Simple2dNavigationScene : INavigationScene
             Vector3 center = moveRequest.diff * 0.5f + moveRequest.source;
             float centerRadius = moveRequest.distance * 0.5f;
 
-            int hits = SphereOverlapTest(center, centerRadius + moveRequest.playerRadius, temp);
+            int hits = SphereOverlapTest(center, centerRadius + moveRequest.playerRadius, overlapResults);
             if (hits == 0)
             {
                 // no more collisions, add path from now to destination and exit
@@ -232,7 +232,7 @@ public class Simple2dNavigationScene : INavigationScene
                 break;
             }
 
-            IntersectionResult intersection = GetClosestIntersection(moveRequest, temp, hits);
+            IntersectionResult intersection = GetClosestIntersection(moveRequest, overlapResults, hits);
 
             if (!intersection.hit)
             {

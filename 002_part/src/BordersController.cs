@@ -91,11 +91,11 @@ public class BordersController : MonoBehaviour
 			Matrix4x4 localToWorldMatrix = go.transform.localToWorldMatrix;
 			Matrix4x4 worldToLocalMatrix = localToWorldMatrix.inverse;
 			for (int i = 0; i < meshVertices.Length; i++) {
-				Vector3 world4 = localToWorldMatrix.MultiplyPoint(meshVertices[i]);
+				Vector3 worldVertex = localToWorldMatrix.MultiplyPoint(meshVertices[i]);
 				// Places each vertex on a sphere of globeRadius around the world origin; for
 				// example, a vertex at (3, 4, 0) with radius 10005 becomes (6003, 8004, 0).
-				world4 = world4.normalized * globeRadius;
-				meshVertices[i] = worldToLocalMatrix.MultiplyPoint(world4);
+				worldVertex = worldVertex.normalized * globeRadius;
+				meshVertices[i] = worldToLocalMatrix.MultiplyPoint(worldVertex);
 			}
 			
 			// This writes to the shared mesh asset, so every object using that mesh changes too,

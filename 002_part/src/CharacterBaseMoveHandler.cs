@@ -756,8 +756,8 @@ public class CharacterBaseMoveHandler : MonoBehaviour,
         float minLocalCamObstructionFloat = minLocalCamObstructionV3.y;
 
         // worldspace pos from vertical raycast test
-        Vector3 test = context.CameraDefaultTransform.localToWorldMatrix.MultiplyPoint(Vector3.up * minLocalCamObstructionFloat);
-        bool canSeePlayerOnDefaultCamHeight = CanSeePlayer(test, context);
+        Vector3 defaultCamHeightPoint = context.CameraDefaultTransform.localToWorldMatrix.MultiplyPoint(Vector3.up * minLocalCamObstructionFloat);
+        bool canSeePlayerOnDefaultCamHeight = CanSeePlayer(defaultCamHeightPoint, context);
 
         // The minimum is set before any update so the smoothed value can't be driven below ground
         // clearance this frame.

@@ -388,11 +388,11 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
         // rate. With y = -8 and 0.375 s it is 3, so the landing starts once the ground is 3 units
         // or less away. When climbing, the value is negative and can only trigger on a zero
         // distance.
-        float fufDistanceToGround = -currentGlideVelocity.y * forceBailTimeToGround;
+        float projectedFallDistance = -currentGlideVelocity.y * forceBailTimeToGround;
 
         // Either the external bail request or the projected ground contact switches to Landing.
         // The state change also ends the glide loop in HangGlideCoroutine.
-        if(forceBail == true || fufDistanceToGround >= distanceToGround) {
+        if(forceBail == true || projectedFallDistance >= distanceToGround) {
             hangGliderState = HangGliderState.Landing;
             context.CharacterAnimator.SetTrigger("HG Let Go and Land");
 

@@ -269,18 +269,18 @@ ICharacterRollPitchYaw
 
         float startTime = Time.time;
         while (!playerCanceled) {
-            // Despite its name this is the used fraction of the warning phase, 0 to 1, so sputter
-            // odds and smoke darkness rise toward the end.
-            float percentLeft = Mathf.Clamp01((Time.time - startTime) / postWarningTime);
+            // The used fraction of the warning phase, 0 to 1, so sputter odds and smoke darkness
+            // rise toward the end.
+            float percentUsed = Mathf.Clamp01((Time.time - startTime) / postWarningTime);
             Vector3 cur = needleTransform.rotation.eulerAngles;
-            cur.z = fullAngle + (delta * percentLeft);
+            cur.z = fullAngle + (delta * percentUsed);
             needleTransform.rotation = Quaternion.Euler(cur);
 
-            bool sputter = UnityEngine.Random.Range(0.0f, 1.0f) < percentLeft;
-            colorBlend = sputter ? UnityEngine.Random.Range(percentLeft, 1.0f) : 0;
+            bool sputter = UnityEngine.Random.Range(0.0f, 1.0f) < percentUsed;
+            colorBlend = sputter ? UnityEngine.Random.Range(percentUsed, 1.0f) : 0;
             sputterMult = sputter ? 0.3f : 1.0f;
 
-            if (percentLeft == 1.0f) {
+            if (percentUsed == 1.0f) {
                 break;
             }
             yield return null;

@@ -23,11 +23,11 @@ public class LongLatPosition : MonoBehaviour {
 	/// Forces one placement at startup even when update is off.
 	/// </summary>
 	void Start()
-	{	bool upval = update;
+	{	bool savedUpdate = update;
 		update =true;
 		Update();
 
-		update = upval;
+		update = savedUpdate;
 	}
 
 

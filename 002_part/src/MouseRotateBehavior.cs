@@ -98,9 +98,9 @@ public class MouseRotateBehavior : MonoBehaviour
        	if (Input.GetMouseButton(0) && !IsMouseOrTouchOverGameObject()&& Input.touchCount<=1)
         {
 
-			Ray ray7 = Camera.main.ScreenPointToRay(Input.mousePosition);
+			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 			RaycastHit hit;
-			bool hitResult = Physics.Raycast(ray7, out hit);
+			bool hitResult = Physics.Raycast(ray, out hit);
 			if (!mouseDown) {    // mouse was pressed
 				
 				if(hitResult==true)
@@ -108,7 +108,7 @@ public class MouseRotateBehavior : MonoBehaviour
 					downPt = hit.point;
 					
 					Debug.Log("touch down: " + hit.point);
-					Debug.DrawRay(ray7.origin,ray7.direction*hit.distance,Color.green,1.0f);
+					Debug.DrawRay(ray.origin,ray.direction*hit.distance,Color.green,1.0f);
 				   
 					dragging = true;
 					spinning = false;

@@ -142,7 +142,7 @@ public class PointsOfInterestSystem : MonoBehaviour
             for (int i = 0; i < itemsList.Count; i++)
             {
                 JSONNode item = itemsList[i];
-                string name2 = item["name"].Value;
+                string itemName = item["name"].Value;
                 string type = item["type"].Value;
                 string image = item["image"].Value;
 
@@ -155,7 +155,7 @@ public class PointsOfInterestSystem : MonoBehaviour
 
                 if (newPOI != null)
                 {
-                    newPOI.name = name2;
+                    newPOI.name = itemName;
                     list.Add(newPOI);
                 }
             }

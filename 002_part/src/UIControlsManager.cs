@@ -133,11 +133,11 @@ public class UIControlsManager : MonoBehaviour
                 // default 0.25 and visibility 0.5, the alpha is 0.125.
                 hamburgerMenuBackgroundColor.a = hamburgerMenuVisibility * hamburgerMenuBackgroundMaxAlpha;
 
-                // Despite its name, this is true when the previous value was one of the two ends,
-                // 0 or 1, so the background shows and play pauses once on the first in-between
-                // step. Opening a fade from 0 or a close from 1 both enter here.
-                bool wasZero = oldValue == 1.0f || oldValue == 0.0f;
-                if(wasZero)
+                // True when the previous value was one of the two ends, 0 or 1, so the background
+                // shows and play pauses once on the first in-between step. Opening a fade from 0 or
+                // a close from 1 both enter here.
+                bool wasAtEnd = oldValue == 1.0f || oldValue == 0.0f;
+                if(wasAtEnd)
                 {
                     hamburgerMenuBackground.SetActive(true);
                     PauseApplication();
