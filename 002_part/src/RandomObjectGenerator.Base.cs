@@ -91,7 +91,7 @@ public class RandomObjectGeneratorBase
                 RandomObjectGeneratorBase.Pixel sample = pixels[pixelIndex];
                 Vector3 spawnPosition = UvToGlobePoint(sample.u, sample.v, probabilityMap, earthRadius);
 
-                // #0000064 reject if spawn position is on water
+                // reject if spawn position is on water
                 if (waterMap != null)
                 {
                     float waterness = Utils.GlobeSurfaceSample(waterMap, spawnPosition.normalized).r;

@@ -1,4 +1,4 @@
-// Jobs 6, 14, 15, 18, 19, 20, 21, 32 and 35: walking to a target (lock-on) and the interactions that start with it,
+// Walking to a target (lock-on) and the interactions that start with it,
 // each on the stand-in loop with the everest player rig and the scene pieces it needs.
 using System;
 using System.Collections.Generic;

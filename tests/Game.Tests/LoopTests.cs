@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static GameStart;
 
-// Jobs 5 and 1 on the player loop: action areas and taps in the everest scene, and the level flow through the
+// On the player loop: action areas and taps in the everest scene, and the level flow through the
 // loading scene and back.
 public class LoopTests
 {

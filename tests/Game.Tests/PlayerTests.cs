@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 using static GameStart;
 
-// Jobs 2, 3 and 4: the player rig of the everest scene, started from the boot scene as the Player starts it.
+// The player rig of the everest scene, started from the boot scene as the Player starts it.
 public class PlayerTests
 {
     [Fact]

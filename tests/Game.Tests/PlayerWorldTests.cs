@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs 2 and 4 in the world: swimming in the globe's sea, footsteps and the action icon, a camera override area.
+// In the world: swimming in the globe's sea, footsteps and the action icon, a camera override area.
 public class PlayerWorldTests
 {
     static PhysicalCharacterCameraRigController Rig(Vector3 position)

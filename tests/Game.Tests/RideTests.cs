@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs 7 to 10: hang glide, jetpack, sled and ice skate, each started as the game starts it on the rig of Scenes.ComposeRig.
+// Hang glide, jetpack, sled and ice skate, each started as the game starts it on the rig of Scenes.ComposeRig.
 public class RideTests
 {
     static PhysicalCharacterCameraRigController Rig(Vector3 position)

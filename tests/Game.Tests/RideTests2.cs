@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11 to 13: trampoline, balloon and umbrella, each started as the game starts it on the rig of Scenes.ComposeRig.
+// Trampoline, balloon and umbrella, each started as the game starts it on the rig of Scenes.ComposeRig.
 public class RideTests2
 {
     static PhysicalCharacterCameraRigController Rig(Vector3 position)

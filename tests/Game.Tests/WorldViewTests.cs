@@ -1,4 +1,4 @@
-// Jobs 16, 17, 24, 25 and 26: photospheres, compass calibration, the globe, borders data and PC2 vertex animation,
+// Photospheres, compass calibration, the globe, borders data and PC2 vertex animation,
 // each run on the everest scene started from the boot scene, with the pieces the job needs composed here.
 using System.Collections.Generic;
 using System.IO;
