@@ -187,7 +187,7 @@ public class BuildingEnterHandler : MonoBehaviour, ITriggerReceiver, ICharacterH
 					
 					// If targeting a level, load it. 
 					// Skybox or Globe levels will use this to load a photosphere, e.g.
-					if (!string.IsNullOrEmpty(levelToLoad) && levelToLoad != "photosphere") 
+					if (!string.IsNullOrEmpty(levelToLoad) && levelToLoad != GameState.PhotosphereLevel) 
 					{
 						CustomEvents.FireLevelLoadRequest(levelToLoad, true, false, 0f);
 					}

@@ -146,7 +146,7 @@ public class StartSceneController : MonoBehaviour
 		yield return new WaitForSeconds(0.5f);
 
 		// The scene name is fixed here; nextScene is not used for loading.
-		asyncLoadOp = SceneManager.LoadSceneAsync("everest");
+		asyncLoadOp = SceneManager.LoadSceneAsync(GameState.EverestLevel);
 		this.currentImageIndex = 0;
 		this.currentProgress = 0f;
 		this.lastTimeProgressWasUpdated = Time.time;
