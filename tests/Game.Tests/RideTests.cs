@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // Hang glide, jetpack, sled and ice skate, each started as the game starts it on the rig of Scenes.ComposeRig.
-public class RideTests
+public partial class RideTests
 {
     static PhysicalCharacterCameraRigController Rig(Vector3 position)
     {

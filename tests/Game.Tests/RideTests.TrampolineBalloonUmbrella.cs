@@ -3,22 +3,8 @@ using UnityEngine;
 using Xunit;
 
 // Trampoline, balloon and umbrella, each started as the game starts it on the rig of Scenes.ComposeRig.
-public class RideTests2
+public partial class RideTests
 {
-    static PhysicalCharacterCameraRigController Rig(Vector3 position)
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        new GameObject("Game State").AddComponent<GameState>();
-        return Scenes.ComposeRig(position);
-    }
-
-    static void RunUntil(System.Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += Time.deltaTime) Engine.Step();
-        Assert.True(done(), "not reached in " + seconds + " s");
-    }
-
     static void Press(KeyCode key)
     {
         Input.Press(key);
