@@ -200,7 +200,7 @@ public class CharacterSledMoveHandler : CharacterBaseMoveHandler, ITriggerReceiv
 
         Quaternion moveOrientation = Utils.LookRotationUpPriority(adjustedSpeedVec.normalized, GlobalInterfaces.Instance.CharacterUpdateContext.CharacterUpVector);
 
-        Quaternion targetOrientation = Quaternion.Slerp(context.TargetTransform.rotation, moveOrientation, rotationSlerpFactor * ((ITimeDeltaContext)context).TimeDelta);
+        Quaternion targetOrientation = Quaternion.Slerp(context.TargetTransform.rotation, moveOrientation, rotationSlerpFactor * context.TimeDelta);
 
         turnDiff = Quaternion.Inverse(context.TargetTransform.rotation) * targetOrientation;
         return turnDiff;
@@ -422,7 +422,7 @@ public class CharacterSledMoveHandler : CharacterBaseMoveHandler, ITriggerReceiv
         Debug.DrawRay(body.transform.position, rigidBodyContext.CharacterCollisionOffset.up * 3, Color.cyan);
         Debug.DrawRay(body.transform.position, groundNormal * 3, Color.yellow);
         Quaternion rollPitch = Quaternion.FromToRotation(Vector3.up, surfaceNormal);
-        Quaternion characterOrientation = Quaternion.Slerp(rigidBodyContext.CharacterCollisionOffset.localRotation, rollPitch, characterRotationSlerpFactor * ((ITimeDeltaContext)rigidBodyContext).TimeDelta);
+        Quaternion characterOrientation = Quaternion.Slerp(rigidBodyContext.CharacterCollisionOffset.localRotation, rollPitch, characterRotationSlerpFactor * rigidBodyContext.TimeDelta);
         return characterOrientation.eulerAngles;
     }
 

@@ -351,7 +351,7 @@ public class CharacterTrampolineMoveHandler : CharacterBaseMoveHandler, ICameraO
     {
         // The turn step is degrees per second times stick input times frame time, applied about
         // the target's up axis.
-        float signedDelta = (float)turnInputScale * context.TargetTurnDegreesPerSecond * context.TimeDelta;
+        float signedDelta = turnInputScale * context.TargetTurnDegreesPerSecond * context.TimeDelta;
 
         Vector3 axis = context.TargetTransform.TransformVector( Vector3.up );
 

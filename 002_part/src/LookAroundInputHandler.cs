@@ -41,7 +41,7 @@ public class LookAroundInputHandler : MonoBehaviour,IActionButtonHandler,ICamera
 
 	// Use this for initialization
 	void Start () {
-		this.context = (ICharacterUpdateContext)GlobalInterfaces.Instance.CharacterUpdateContext;
+		this.context = GlobalInterfaces.Instance.CharacterUpdateContext;
 		inputStack = GlobalInterfaces.Instance.InputStack;
 	}
 	
