@@ -116,7 +116,7 @@ public class Animal
 
     if(separationCount > 0)
     {
-      separation /= (float)separationCount;
+      separation /= separationCount;
     }
     if(separation.sqrMagnitude > 0)
     {
@@ -129,7 +129,7 @@ public class Animal
     Vector3 alignment = Vector3.zero;
     if(alignCount > 0)
     {
-      velocity /= (float)alignCount;
+      velocity /= alignCount;
       velocity = velocity.normalized;
       velocity *= settings.maxSpeed;
       Vector3 steer = velocity - Velocity;
@@ -142,7 +142,7 @@ public class Animal
     // within neighborDistance.
     if(alignCount > 0)
     {
-      location /= (float)alignCount;
+      location /= alignCount;
       cohesion = Seek(location);
     }
 

@@ -10,7 +10,7 @@ public class LoaderController : MonoBehaviour {
 		if(textures.Length > 0){
 			// Random.value can be 1, giving index Length; the expression relies on that being
 			// rare.
-			image.material.SetTexture("_MainTex", textures[Mathf.FloorToInt(Random.value * (float)textures.Length)]);
+			image.material.SetTexture("_MainTex", textures[Mathf.FloorToInt(Random.value * textures.Length)]);
 		}
 	}
 }

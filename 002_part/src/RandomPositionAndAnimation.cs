@@ -71,7 +71,7 @@ private States state = States.start;
   case States.wait:
    if(Time.time >= timeout){
     //pick one of the animals randomly
-     animalIndex = (int)((float)animatorToTrigger.Length*Random.value);
+     animalIndex = (int)(animatorToTrigger.Length*Random.value);
     bool found = false;
     Vector3 newFlockPosition = Vector3.zero;
     Vector3 tempFlockPosition;
@@ -80,7 +80,7 @@ private States state = States.start;
     // from start with a new wait.
     for(int i = 0; i <= maxAttemptsPerFrame; i ++)
     {
-     float randomAngle = FieldOfViewAngles[(int)((float)FieldOfViewAngles.Length*Random.value)];
+     float randomAngle = FieldOfViewAngles[(int)(FieldOfViewAngles.Length*Random.value)];
      Vector3 direction = transform.forward;
      // Radius is minDistance plus up to 50 units, e.g. minDistance 100 gives 100 to 150.
      float radius = minDistance[animalIndex] + 50 * Random.value;

@@ -47,7 +47,7 @@ public class TumbleweedController : MonoBehaviour, IFixedUpdatable {
 					if(Time.time - lastSpawnTime > minLifeTime && spawnPositions.Length > 0)
 						body.position = startPosition;
 					else if(spawnPositions.Length > 0)
-						body.position = spawnPositions[(int)Mathf.Round((float)Random.Range(0, spawnPositions.Length))];		
+						body.position = spawnPositions[(int)Mathf.Round(Random.Range(0, spawnPositions.Length))];		
 					lastSpawnTime = Time.time;
 					return;
 				}
