@@ -61,10 +61,9 @@ public class CameraOverrideArea : MonoBehaviour, ICameraGoalUpdater {
 	}
 
 	public Transform UpdateCameraGoal (ICharacterUpdateContext context) {
-		Transform temp = cameraPosition;
 		// This rotates the cameraPosition transform itself, which is the area's own transform when
 		// none is assigned.
-		temp.LookAt(cameraLookAt);
-		return temp;
+		cameraPosition.LookAt(cameraLookAt);
+		return cameraPosition;
 	}
 }
