@@ -212,7 +212,6 @@ public class AtmosphereInterationViz : MonoBehaviour {
 		inAtmosphere = camPos.y < atmosRadius;
 
 		Vector3 globalDir = Vector3.down;
-		Vector3 globalRight = Vector3.forward;
 		// rotate vector about arbitrary 
 		viewRayDir = Quaternion.AngleAxis (rayAngle, Vector3.right) * globalDir;
 
@@ -235,8 +234,6 @@ public class AtmosphereInterationViz : MonoBehaviour {
 		Gizmos.color = Color.green;
 
 		float currDensity = 0;
-		float dist = Vector3.Distance(start, end);
-		float stepSize = dist / samples;
 		Gizmos.color = Color.blue;
 		Gizmos.DrawLine (start, end);
 

@@ -146,10 +146,8 @@ public class BuildingEnterHandler : MonoBehaviour, ITriggerReceiver, ICharacterH
 		targetPosition = startPosition;
 		
 		var startingScale = context.CharacterTransform.localScale.x;
-		var colliderStartScale = context.CharacterCapsuleCollider.transform.localScale.x;
 		// For example, with endScale 0.2 a scale of 1 shrinks to 0.2.
 		var endingScale = startingScale * endScale;
-		var colliderEndScale = colliderStartScale * endScale;
 		
 		jumpDetails = new JumpDetails();
 		Rigidbody body = null;
@@ -172,7 +170,6 @@ public class BuildingEnterHandler : MonoBehaviour, ITriggerReceiver, ICharacterH
 			var eased = Easing.Ease(jumpDetails.airTimeNormalized, scaleEaseDir, scaleEaseType);
 			
 			var currentScale = Mathf.Lerp(startingScale, endingScale, eased);
-			var currentColliderScale = Mathf.Lerp(startingScale, endingScale, eased);
 			
 			context.CharacterTransform.localScale = (Vector3.one * currentScale);
 			

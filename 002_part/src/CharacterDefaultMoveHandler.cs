@@ -430,7 +430,6 @@ public class CharacterDefaultMoveHandler : CharacterBaseMoveHandler, IJumpingSta
 
     void UpdateMove()
     {   
-        var characterUpVector = characterUpdateContext.CharacterUpVector;
         var moveDir = forwardDir;
         moveForce = Vector3.zero;
 

@@ -69,7 +69,6 @@ public class CharacterPhysicsCamera : MonoBehaviour {
       obstructed = false;
     }
 
-    Color stateColor = Color.red;
     Vector3 testVector;
     float testDesiredAngle = 0.0f;
     float testDesiredMoveSpeed = maxCameraMoveSpeed;

@@ -188,9 +188,6 @@ public class CharacterTrampolineMoveHandler : CharacterBaseMoveHandler, ICameraO
         // afterwards, all within the same frame.
         trampolineCollider.enabled = false;
 
-        float sinkHeight = minSinkHeight + ( maxSinkHeight - minSinkHeight ) * startPowerScale;
-        float trampolineSink = trampolineSinkMin + ( trampolineSinkMax - trampolineSinkMin ) * startPowerScale;
-
         characterAnimator.SetTrigger( "Tramp Jump Up" );
 
         trampolineAnimator.speed = 1.0f;

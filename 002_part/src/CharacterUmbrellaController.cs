@@ -165,8 +165,6 @@ ITargetOrientationUpdater
 		allowDpad = true;
 		allowAction = false;
 		
-		float startTime = Time.time;
-		
 		// Rise speed eases from riseSpeed down to 0 as heightPercent goes from 0 to 1. The climb
 		// slows near maxHeight and only a button press ends it.
 		EaseInOutController speedController = new EaseInOutController(umbrellaParameters.riseSpeed, 0f, EasingType.Quadratic);

@@ -163,8 +163,6 @@ public class CircleObstacleBounds : MonoBehaviour, INavigationBounds, ICircleNav
         //see if we are inside then move us outside first
         float dist = moveRequest.playerRadius + NavBoundingSphereRadius;
 
-        var sourceDir = moveRequest.source - NavSpacePosition;
-
 
         if (InSphere(moveRequest.source, dist))
         {
@@ -280,8 +278,6 @@ public class CircleObstacleBounds : MonoBehaviour, INavigationBounds, ICircleNav
             //if it is the result of something travelling around me then everything should be fine
 
             //I think if we just path to the destination then we will travel around this circle
-            float distFromP1 = Vector3.Distance(source, moveRequest.source);
-            float distFromP2 = Vector3.Distance(source, dest);
             return new LinearNavPathSegment(source, dest);
         }
 

@@ -257,10 +257,8 @@ public class DayNightManager : MonoBehaviour , IDayNighControl
 
     IEnumerator AdvanceToTimeCoroutine(ICancelable c,float timeOfDay,float secondsToTransition,float daysPerSecondAfter)
     {
-        float startingSpeed=daysPerSecond;
         float startTime=Time.time;
         float timeLeft;
-        float startTOD=day;
         // Always moves forward, wrapping past midnight. Example: from 0.8 to 0.2 gives a
         // difference of 0.4.
         float todDiff=timeOfDay>day?timeOfDay-day:(1f-day)+timeOfDay;

@@ -181,7 +181,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 
 		bool landedOnTrampoline = false;
 
-		float realStartTime = Time.time;
 		float startTime = Time.time;
 		
 		float jumpPower01 = 0;
@@ -189,7 +188,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 		float landPercent = 0;
 		float landPercentTramp = 0;
 
-		float jumpButtonHeldTime = 0;
 		float ellapsed = 0;
 		
 		float airEllapsed = 0;
@@ -197,10 +195,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 		float jumpAirTimeTotal = minJumpTime;
 		float airStartTime = 0;
 		
-		float lastTime = Time.time;
-
-		float landAnimationTriggerTime = -1;
-
 		jumpHeightLocal = 0;
 		jumpHeightWS = 0;
 		jumpHeightPercent = 0;
@@ -216,8 +210,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 			startPositionCameraWSOffset = context.CameraOffsetTransform.position - context.CharacterTransform.position;
 		}
 		
-		Vector3 lastPosition = context.CharacterTransform.position;
-		
 		Vector3 up = Vector3.up;
 
 		if (trampJump) {
@@ -228,7 +220,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 			// bone; after trampFollowTime it is released and the arc restarts from the current
 			// position.
 			while (!inAir) {
-				lastTime = Time.time;
 				if (trampDown) {
 					float percent = Mathf.Clamp01 ((Time.time - startTime) / trampFollowTime);
 					if (percent == 1) {
@@ -239,7 +230,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 						airStartTime = Time.time;
 
 						startPositionWS = context.CharacterTransform.position;
-						lastPosition = context.CharacterTransform.position;
 						break;
 					}
 				}
@@ -276,7 +266,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 				{
 					if (buttonInput.IsPressed)
 					{
-						jumpButtonHeldTime = ellapsed;
 						jumpPower01 = Mathf.Clamp01 (ellapsed / jumpPowerTime);
 						
 						if (jumpPower01 == 1.0f)
@@ -346,9 +335,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 			CalculateCameraOffset (context);
 			
 			if (inAir) {
-				float timeDiff = Time.time - lastTime;
-				// Unused velocity; a zero timeDiff would divide by zero here.
-				Vector3 velocity = (context.CharacterTransform.position - lastPosition) / timeDiff;
 				RaycastHit? hit = Utils.RaycastWorldAndMask (context.CharacterTransform.position, Vector3.down, trampsLayerMask, 1000f, 1000000f);
 				if (hit != null) {
 					bool hitWasTramp = hit.Value.collider.CompareTag("Trampoline");
@@ -383,8 +369,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 
 						Debug.Log ("Raycast Jump Land Trigger");
 						triggeredLanding = true;
-
-						landAnimationTriggerTime = Time.time;
 						
 					}
 					
@@ -400,8 +384,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 							
 							Debug.LogWarning ("Raycast Jump Land Trigger, already hit ground...fallback trigger");
 							triggeredLanding = true;
-
-							landAnimationTriggerTime = Time.time;
 						}
 
 						landed = true;
@@ -449,9 +431,6 @@ public class DynamicHeightJumpHandler : MonoBehaviour, IActionButtonHandler, ICh
 				break;
 			}
 
-			lastPosition = context.CharacterTransform.position;
-			lastTime = Time.time;
-			
 			yield return null;
 		}
 

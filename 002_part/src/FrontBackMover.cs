@@ -82,9 +82,6 @@ public class FrontBackMover : MonoBehaviour
 
     protected virtual void Update ()
     {
-        Vector3 lastFwd = moveTransform.forward.normalized;
-
-        bool lastScared = scared;
         bool lastRunning = running;
 
         Vector3 dirToScare = Vector3.zero;

@@ -414,7 +414,6 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
         // Only the horizontal part of the let-go speed is kept. From there the glider lerps toward
         // straight up at fastGlide's speed over timeToTargetVelocity seconds.
         localGlideVelocity.y = 0f;
-        Vector3 startPosition = transform.position;
         Vector3 targetLocalVelocity = Vector3.up * fastGlide.magnitude;
         Vector3 startingVel = transform.TransformVector(localGlideVelocity);
         Vector3 targetVel = transform.TransformVector(targetLocalVelocity).magnitude * Vector3.up;
@@ -640,9 +639,7 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
         gliderTransform.localRotation = Quaternion.identity;
         gliderTransform.localScale = Vector3.one;
 
-        // moveAmount is computed but not used. Movement is driven by localBodyVelocity.
         while(hangGliderState == HangGliderState.Running) {
-            float moveAmount = normalGlideSpeed * Delta;
             localBodyVelocity = new Vector3(0f, 0f, normalGlideSpeed);
             MoveByVelocity();
 
@@ -652,7 +649,6 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
 
         targetPositionDelta = Vector3.zero;
 
-        float prevHeight = 0f;
         EaseInOutController jumpController = new EaseInOutController(0f, jumpHeight, EasingType.Quadratic);
         while(hangGliderState == HangGliderState.Jumping) {
 
@@ -664,7 +660,6 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
             // Vertical speed grows with jump progress, reaching cruise speed at the apex time.
             localBodyVelocity = new Vector3(0f, jumpLinearPercent * normalGlideSpeed, normalGlideSpeed);
             MoveByVelocity();
-            prevHeight = height;
             yield return WaitType;
         }
 
@@ -775,9 +770,6 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
 
             HandlePitchAndRoll(context, Vector2.zero);
             float localDistanceToGround = DistanceToGround(context, false);
-            // landPercent is not used below. A zero startingDistanceToGround would make this a
-            // division by zero.
-            float landPercent = localDistanceToGround / startingDistanceToGround;
 
             // Runs the jump's camera offset and FOV ramps in reverse over the land animation's
             // duration, returning both to their start values.

@@ -411,8 +411,6 @@ public ActionButtonIcon UpdateActionButtonIcon(ICharacterUpdateContext context)
         // This avoids this+1st person camera offset problems from flying off the screen
         localGlideVelocity.y = 0;
 
-        Vector3 startPosition = transform.position;
-
         Vector3 targetLocalVelocity = Vector3.up * fastGlide.magnitude;
         
         Vector3 startingVel = transform.TransformVector(localGlideVelocity);
@@ -653,8 +651,6 @@ public ActionButtonIcon UpdateActionButtonIcon(ICharacterUpdateContext context)
 
             float localDistanceToGround = DistanceToGround(context, false);
 
-            // landPercent is computed here but not used afterwards.
-            float landPercent = localDistanceToGround / startingDistanceToGround;
             // Runs the jump blends in reverse, so the camera offset and field of view return to
             // zero over fullLandAnimationTime.
             this.cameraOffsetCurrent = cameraOffsetHeightController.GetValue(1.0f - landAnimationPercent) * this.cameraOffsetTarget;

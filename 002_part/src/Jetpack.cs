@@ -338,7 +338,6 @@ ICharacterRollPitchYaw
             targetRunBlend = 0.0f;
         }
 
-        float origY = smoothedFallValue.currentValue;
         Vector3 actualTarget = context.TargetTransform.position;
         float val = (jetPackVelocity.StepToTargetVelocityByScaling(targetRunBlend, context.TimeDelta));
 

@@ -132,7 +132,6 @@ public class MouseRotateBehavior : MonoBehaviour
 				// Calculate the mouse drag velocity for later potential usage
 				Vector3 displacement = Input.mousePosition - lastMousePt;
 			
-					float screenDist = Mathf.Abs(Vector3.Distance (lastPt,hit.point));
              	if (dragging)
 				{
 					if (hitResult==true)

@@ -42,8 +42,6 @@ public class MultiTransformWaterPlane : MonoBehaviour
                 currentClosestPoint = spot;
             }
 
-            bool targetIsUnderground = spot.magnitude < bones[i].position.magnitude;
-
             float distance = Vector3.Distance(spot, bones[i].position);
 
             if (distance < closestDistance)

@@ -33,7 +33,6 @@ public class OrientParticles : MonoBehaviour
 		}
 		for(int i = 0; i < count; i++)
 		{
-			var lookAt = Quaternion.LookRotation(particles[i].position.normalized);
 			// This places each particle on a shell of radius 10300 ± heightVariation, 10250 to
 			// 10350 by default. A particle exactly at the origin stays there.
 			particles[i].position = particles[i].position.normalized * (10300 + UnityEngine.Random.Range(-heightVariation, heightVariation));

@@ -26,9 +26,6 @@ public class ParticleSpawnTest : MonoBehaviour
 	// Returns the pair of points where the camera's view line crosses the spawn circle.
 	private Vector3[] GetParticlePosition(Camera camera)
 	{
-		float screenRatio = (float)Screen.width / (float)Screen.height;
-		float horzFOV = camera.fieldOfView * screenRatio;
-		
 		Vector3 cameraPos = camera.transform.position;
 		// The view line runs from the camera to the point on its forward axis at far-clip
 		// distance, flattened to y = 0.

@@ -84,7 +84,6 @@ public class PointOfInterestBase : MonoBehaviour
 		if(visible)
 			return;
 		if(useCalculatedForward) {
-			Vector3 unitYCam = Camera.main.cameraToWorldMatrix.GetColumn(1);
 			Vector3 unitZCam = Camera.main.cameraToWorldMatrix.GetColumn(0) * -1;
 			                              
 			Vector3 forward = Vector3.Cross(unitZCam, sphereUp).normalized;

@@ -67,7 +67,6 @@ public class RaycastPlayerTarget : MonoBehaviour, InputStateListener
     IEnumerator LockOnCoroutine(GameObject source, LockTarget lockTarget)
     {
         lockingOn = true;
-        float startTime = Time.time;
         // Waits a frame before the first step.
         yield return null;
         while(true)

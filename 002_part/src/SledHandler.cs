@@ -278,7 +278,6 @@ public class SledHandler : MonoBehaviour, ITriggerReceiver, IActionButtonHandler
       if( fullPathCheck != null ) {
 
         var hitPoint = fullPathCheck.Value.point;
-        var hitNormal = fullPathCheck.Value.normal;
 
         // hit something crash into it
         var distanceTraveled = hitPoint - curPos;
@@ -482,7 +481,6 @@ public class SledHandler : MonoBehaviour, ITriggerReceiver, IActionButtonHandler
       }
 
       var newForward = velocity.normalized;
-      var projectedTargetForward = Vector3.ProjectOnPlane(newForward, up);
 
       if( touchingGround ) {
         // In the air the last target rotation is kept, so heading only follows velocity on the

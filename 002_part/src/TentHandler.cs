@@ -83,9 +83,6 @@ public class TentHandler : MonoBehaviour, ITriggerReceiver, IInputStateUpdater, 
 		float startTime = Time.time;
 		float endTime = startTime + duration;
 
-		Vector3 startPos = context.CameraObject.transform.position;
-		Quaternion startRot = context.CameraObject.transform.rotation;
-		Vector3 startUp = context.CurrentCameraGoal.transform.up;
 		Matrix4x4 startMatrix = context.CameraObject.transform.localToWorldMatrix;
 
 		// m1 moves the look-at point to the origin and m2 moves it back, so the rotation in the

@@ -161,19 +161,13 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 			yield return null;
 		}
 		
-		float startY = context.CharacterTransform.position.y;
-
 		// Backdates the start by startTimebackup so the arc begins slightly under way rather than
 		// at zero speed.
 		float jumpStart = Time.time - startTimebackup; 
-		float jumpEnd = jumpStart + jumpTime;
-		float landStart = jumpEnd - landingTriggerToGroundTime;
-		float landStartPercent = (landStart - jumpStart) / jumpTime;
 		float landPercent = landingTriggerToGroundTime / jumpTime;
 
 		bool triggeredLanding = false;
 		bool landedOnTrampoline = false;
-		float landAnimationTriggerTime = 0f;
 		float trampJumpPower = 1f;
 		trampDown = false;
 
@@ -191,10 +185,6 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 				disabledObstacles = true;
 				SetTramp2DObstacleState(true);
 			}
-
-			float timeDiff = Time.time - lastTime;
-			// Unused here; a zero frame time would divide by zero.
-			Vector3 velocity = (context.CharacterTransform.position - lastPosition) / timeDiff;
 
 			RaycastHit? hit = Utils.RaycastWorldAndMask(context.CharacterTransform.position, Vector3.down, trampsLayerMask, 1000f, 1e+06f);
 
@@ -219,8 +209,6 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 							Debug.Log("Raycast Land Trigger");
 						}
 						triggeredLanding = true;
-					
-						landAnimationTriggerTime = Time.time;
 					}	
 				}
 
