@@ -397,7 +397,7 @@ public class CharacterLockonMoveHandler : CharacterBaseMoveHandler, ICharacterOr
         timeoutToReachPath = Time.time + maxTimeToReachPath;
 
         if (enableAngleDiffHeuristic && !avoidAStar) {
-            bool thresholdApplied = pathfinder.ApplyAngleDiffThresholdHeuristic();
+            pathfinder.ApplyAngleDiffThresholdHeuristic();
         }
 
         DrawWaypoints();

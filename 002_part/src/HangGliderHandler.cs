@@ -754,7 +754,7 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
             yield return WaitType;
         }
 
-        float startingDistanceToGround = DistanceToGround(context, false);
+        DistanceToGround(context, false);
         bool hitGround = false;
         float landAnimationStartTime = Time.time;
 

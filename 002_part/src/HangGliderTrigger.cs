@@ -634,7 +634,7 @@ public ActionButtonIcon UpdateActionButtonIcon(ICharacterUpdateContext context)
             yield return null;
         }
 
-        float startingDistanceToGround = DistanceToGround(context, false);
+        DistanceToGround(context, false);
         bool hitGround = false;
         float landAnimationStartTime = Time.time;
 

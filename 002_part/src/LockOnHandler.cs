@@ -232,7 +232,7 @@ public class LockOnHandler : MonoBehaviour, IInputStateUpdater, ITargetPositionU
         } else if (calculatedPath != null) {
             bool endOfPath = false;
 
-            float camreaMoveLinearDistanceProgress = calculatedPath.MoveByDistance(pathDistanceTraveled, distanceToMove, out targetPosition, out pathMoveDirection, out endOfPath);
+            calculatedPath.MoveByDistance(pathDistanceTraveled, distanceToMove, out targetPosition, out pathMoveDirection, out endOfPath);
             pathDistanceTraveled += distanceToMove;
             // Progress is distance traveled over path length and feeds the camera move.
             camreaMoveLinearProgress = pathDistanceTraveled / calculatedPath.Distance;

@@ -96,7 +96,7 @@ public class StartSceneController : MonoBehaviour
 		else 
 		{
 			string mainPath = GooglePlayDownloader.GetMainOBBPath(expPath);
-			string patchPath = GooglePlayDownloader.GetPatchOBBPath(expPath);
+			GooglePlayDownloader.GetPatchOBBPath(expPath);
 			
 			// When the main expansion file already exists, loading starts once from here.
 			if(!alreadyLogged)

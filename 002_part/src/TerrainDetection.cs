@@ -30,6 +30,6 @@ public partial class TerrainDetection : MonoBehaviour, IAreaSurfaceTypeProvider{
 
 		// The sampled colour is not used by this method.
 		Vector2 coorOnTexture = PlateCarreeUVGenerate.UVfromXYZ (transform.position);
-		Color uvColor = terranMap.GetPixelBilinear (coorOnTexture.x, coorOnTexture.y);
+		terranMap.GetPixelBilinear (coorOnTexture.x, coorOnTexture.y);
 	}
 }

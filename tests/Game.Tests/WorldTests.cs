@@ -66,7 +66,7 @@ public class WorldTests
     public void AnalyticsReportTheScreenTheMenuEventsAndTheSessionEnd()
     {
         PhysicalCharacterCameraRigController rig = Everest();
-        GameObject analytics = new GameObject("Analytics", typeof(GoogleAnalyticsV4), typeof(LevelTracking), typeof(EventTracker), typeof(PauseTracking));
+        new GameObject("Analytics", typeof(GoogleAnalyticsV4), typeof(LevelTracking), typeof(EventTracker), typeof(PauseTracking));
         Frames(2);
         Assert.Equal(new[] { "LogScreen(everest)" }, GoogleAnalyticsV4.Hits);
 

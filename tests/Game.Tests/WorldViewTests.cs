@@ -413,7 +413,7 @@ public class WorldViewTests
     {
         PhysicalCharacterCameraRigController rig = StartEverest();
         rig.cameraObject.gameObject.SetActive(false);
-        GameObject globe = Globe(new Vector3(0, 0, -100));
+        Globe(new Vector3(0, 0, -100));
         new GameObject("Globe Wind").AddComponent<GlobeWindManager>();
         Transform labels = new GameObject("Country Labels").transform;
         new GameObject("Nepal").transform.SetParent(labels, false);
