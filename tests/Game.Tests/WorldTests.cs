@@ -2,6 +2,7 @@
 // stand-in loop, in the everest scene with the pieces each job needs composed here.
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -504,7 +505,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void RandomObjectsRetryOffWaterOverTheWholeMap()
+    public async Task RandomObjectsRetryOffWaterOverTheWholeMap()
     {
         Everest();
         Texture2D map = Map(8, 4, Color.black), water = Map(8, 4, Color.black);
@@ -522,7 +523,9 @@ public class WorldTests
 
         // A spot too near an object to avoid is given up, and the draw ends when no spot is left.
         Put<Transform>("Camp", parent.GetChild(0).position);
-        Assert.True(System.Threading.Tasks.Task.Run(() => RandomObjectGeneratorBase.GenerateObjects(2, new object[] { new GameObject("Bush") }, parent, 1000, map, 1, 1, null, 100)).Wait(10000), "the draw kept retrying");
+        Task draw = Task.Run(() => RandomObjectGeneratorBase.GenerateObjects(2, new object[] { new GameObject("Bush") }, parent, 1000, map, 1, 1, null, 100));
+        Assert.True(await Task.WhenAny(draw, Task.Delay(10000)) == draw, "the draw kept retrying");
+        await draw;
         Assert.Equal(1, parent.childCount);
         Assert.True(Vector3.Angle(parent.GetChild(0).position, dry) > 3);
     }
