@@ -369,11 +369,6 @@ public class CharacterLockOnNavHandler : CharacterBaseMoveHandler
             destinationRotation = Utils.LookRotationUpPriority(lockTarget.TargetTransform.forward, GlobalInterfaces.Instance.RigidBodyCharacterUpdateContext.CharacterUpVector);
             destinationRotationEuler = destinationRotation.eulerAngles;
         }
-        else
-        {
-            destinationRotation = CurrentRotation;
-            destinationRotationEuler = destinationRotation.eulerAngles;
-        }
 
         if (useTargetPosition)
         {
