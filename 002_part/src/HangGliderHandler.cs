@@ -754,7 +754,6 @@ public class HangGliderHandler : CharacterBaseMoveHandler, ITriggerReceiver, ICh
             yield return WaitType;
         }
 
-        DistanceToGround(context, false);
         bool hitGround = false;
         float landAnimationStartTime = Time.time;
 

@@ -634,7 +634,6 @@ public ActionButtonIcon UpdateActionButtonIcon(ICharacterUpdateContext context)
             yield return null;
         }
 
-        DistanceToGround(context, false);
         bool hitGround = false;
         float landAnimationStartTime = Time.time;
 
