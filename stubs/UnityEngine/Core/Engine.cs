@@ -95,6 +95,16 @@ namespace UnityEngine
             return result;
         }
 
+        // The array has the requested element type, as the engine's finders give it, so callers can cast it to that
+        // type's array.
+        internal static Object[] FindAllArray(Type type, bool includeInactive)
+        {
+            List<Object> found = FindAll(type, includeInactive);
+            Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(result);
+            return result;
+        }
+
         internal static void OnComponentAdded(Component c)
         {
             MonoBehaviour mb = c as MonoBehaviour;

@@ -184,13 +184,9 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        // The array has the requested element type, so callers can cast it to that type's array.
         public static Object[] FindObjectsOfType(Type type)
         {
-            List<Object> found = Engine.FindAll(type, false);
-            Object[] result = (Object[])Array.CreateInstance(type, found.Count);
-            found.CopyTo(result);
-            return result;
+            return Engine.FindAllArray(type, false);
         }
     }
 

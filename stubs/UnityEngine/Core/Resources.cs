@@ -78,7 +78,7 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            return Engine.FindAll(type, true).ToArray();
+            return Engine.FindAllArray(type, true);
         }
 
         public static void UnloadAsset(Object assetToUnload) { }
