@@ -40,8 +40,6 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 	int trampsLayerMask = -1;
 	Vector3 jumpStartPositionWS = Vector3.zero;
 
-	Vector3 lastPosition = Vector3.zero;
-	float lastTime = 0f;
 	float maxHeightWS = 0f;
 	float localToWorldScale = 0f;
 	float worldToLocalScale = 0f;
@@ -134,15 +132,11 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 		airProgress = 0f;
 		t = -1f;
 		heightPercent = 0f;
-		lastTime = Time.time;
-		lastPosition = context.CharacterTransform.position;
 		float startTime = Time.time;
 
 		// Waits for the animation event; after a bounce it instead releases after airStartTime so
 		// the chain never stalls.
 		while ( !inAir ) {			
-			lastTime = Time.time;
-
 			if ( trampDown ) {
 				float percent = Mathf.Clamp01( (Time.time - startTime) / airStartTime );
 				if ( percent == 1f ) {
@@ -244,9 +238,6 @@ public class TrampolineJumpHandler : MonoBehaviour, ITriggerReceiver, ICharacter
 				inAir = false;
 			}
 
-			lastTime = Time.time;
-			lastPosition = context.CharacterTransform.position;
-			
 			yield return null;
 		}
 		
