@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Starts the game as the Player does: the boot scene, then frames until the everest level has started.
+// Starts the game as the Player does: the boot scene, then frames until the everest level has started; and the
+// tests' shared rig start and input steps.
 public static class GameStart
 {
     public static PhysicalCharacterCameraRigController StartEverest()
@@ -35,5 +36,28 @@ public static class GameStart
         Assert.Equal(GameState.EverestLevel, SceneManager.GetActiveScene().name);
         Engine.RunFor(0.5f);
         return PhysicalCharacterCameraRigController.Instance;
+    }
+
+    // The player rig alone (with the persistent GameState), for a job that composes its own ground.
+    public static PhysicalCharacterCameraRigController Rig(Vector3 position)
+    {
+        Scenes.FreshPlayer();
+        Engine.ThrowScriptExceptions = true;
+        new GameObject("Game State").AddComponent<GameState>();
+        return Scenes.ComposeRig(position);
+    }
+
+    public static void RunUntil(System.Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds && !done(); t += Time.deltaTime) Engine.Step();
+        Assert.True(done(), "not reached in " + seconds + " s");
+    }
+
+    public static void Tap(KeyCode key)
+    {
+        Input.Press(key);
+        Engine.RunFor(0.1f);
+        Input.Release(key);
+        Engine.Step();
     }
 }

@@ -179,14 +179,6 @@ public class InteractionTests
         Input.Release(key);
     }
 
-    static void Tap(KeyCode key)
-    {
-        Input.Press(key);
-        Engine.RunFor(0.1f);
-        Input.Release(key);
-        Engine.Step();
-    }
-
     static void Until(Func<bool> done, float seconds)
     {
         for (int i = 0; i < seconds * 60 && !done(); i++) Engine.Step();

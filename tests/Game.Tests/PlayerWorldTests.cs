@@ -1,24 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // In the world: swimming in the globe's sea, footsteps and the action icon, a camera override area.
 public class PlayerWorldTests
 {
-    static PhysicalCharacterCameraRigController Rig(Vector3 position)
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        new GameObject("Game State").AddComponent<GameState>();
-        return Scenes.ComposeRig(position);
-    }
-
-    static void RunUntil(System.Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += Time.deltaTime) Engine.Step();
-        Assert.True(done(), "not reached in " + seconds + " s");
-    }
-
     // The clips a source starts over the given time, in order of name.
     static string[] Steps(AudioSource source, float seconds)
     {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Trampoline, balloon and umbrella, each started as the game starts it on the rig of Scenes.ComposeRig.
 public partial class RideTests

@@ -1,18 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Hang glide, jetpack, sled and ice skate, each started as the game starts it on the rig of Scenes.ComposeRig.
 public partial class RideTests
 {
-    static PhysicalCharacterCameraRigController Rig(Vector3 position)
-    {
-        Scenes.FreshPlayer();
-        Engine.ThrowScriptExceptions = true;
-        new GameObject("Game State").AddComponent<GameState>();
-        return Scenes.ComposeRig(position);
-    }
-
     // A clip on the animator whose events fall evenly over its length, the last at its end.
     static void Clip(Animator animator, string name, float length, params string[] events)
     {
@@ -31,12 +24,6 @@ public partial class RideTests
     static bool Top(PhysicalCharacterCameraRigController rig, object handler)
     {
         return rig.stackInputHandler.characterOrientationStack.Count > 0 && rig.stackInputHandler.characterOrientationStack[0] == handler;
-    }
-
-    static void RunUntil(System.Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += Time.deltaTime) Engine.Step();
-        Assert.True(done(), "not reached in " + seconds + " s");
     }
 
     // A pickup as the mountain holds one: a trigger area the action button fires, handing the trigger to the

@@ -147,14 +147,6 @@ public class WorldViewTests
         Engine.Step();
     }
 
-    static void Tap(KeyCode key)
-    {
-        Input.Press(key);
-        Engine.RunFor(0.1f);
-        Input.Release(key);
-        Engine.Step();
-    }
-
     [Fact]
     public void ALevelLoadTriggerEntersThePhotosphereWhereDragLooksAroundAndBackRestoresTheScene()
     {
