@@ -36,6 +36,9 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
     private float animationStartTime;
 
     private bool activated;
+    // From this instrument's lock-on to the next InstrumentDone: the animation events reach every
+    // instrument, and only the one being played answers InstrumentAnimators.
+    private bool beingPlayed;
 
     public bool playInstrumentsOnAnimationEvent;
     public GameObject enableDurningPlaying;
@@ -157,6 +160,7 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
             inputStack.StartHandling(this as IInputStateUpdater);
             inputStack.StartHandling(this as IRigidBodyUpdater);
             playing = true;
+            beingPlayed = true;
             animationStartTime = Time.time;
 
             if (audioSource != null && audioSource.clip != null)
@@ -246,6 +250,7 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
             inputStack.StopHandling(this as IRigidBodyUpdater);
             SoundManagerBase.Instance.setBackgroundSounds(true);
         }
+        beingPlayed = false;
         if (enableDurningPlaying != null)
         {
             enableDurningPlaying.SetActive(false);
@@ -254,7 +259,7 @@ public class InstrumentHandler : MonoBehaviour, ITriggerReceiver, IActionButtonH
 
     void CustomEvents_InstrumentAnimators(GameObject player)
     {
-        if (this.playInstrumentsOnAnimationEvent)
+        if (this.playInstrumentsOnAnimationEvent && beingPlayed)
         {
             SetTrigger(instrumentAnimators, "Play");
             if (enableDurningPlaying != null)

@@ -553,6 +553,7 @@ public class InteractionTests
         AnimationClip play = new AnimationClip("Play Drum", 3f);
         play.AddEvent(new AnimationEvent("InstrumentNoiseBegin", 0.6f));
         play.AddEvent(new AnimationEvent("InstrumentDone", 2.5f));
+        play.AddEvent(new AnimationEvent("InstrumentAnimators", 0.1f));
         PhysicalCharacterCameraRigController.Instance.characterAnimator.clips.Add(play);
         InstrumentHandler drum = Place("Drum", new Vector3(0, 0, 4), 0).gameObject.AddComponent<InstrumentHandler>();
         Area(drum.gameObject, 3);
@@ -563,6 +564,7 @@ public class InteractionTests
         drum.audioPlayTrigger = mode;
         drum.audioTimeDelay = 0.3f;
         drum.manualStop = mode == InstrumentHandler.AudioPlayTrigger.AfterLockOnComplete;
+        drum.playInstrumentsOnAnimationEvent = mode == InstrumentHandler.AudioPlayTrigger.AnimationEvent;
         return drum;
     }
 
@@ -571,12 +573,17 @@ public class InteractionTests
     {
         foreach (InstrumentHandler.AudioPlayTrigger mode in new[] { InstrumentHandler.AudioPlayTrigger.AfterLockOnComplete, InstrumentHandler.AudioPlayTrigger.TimeDelay, InstrumentHandler.AudioPlayTrigger.AnimationEvent })
         {
-            InstrumentHandler drum = null;
+            InstrumentHandler drum = null, gong = null;
             SoundManagerBase sound = null;
             PhysicalCharacterCameraRigController rig = StartEverest(delegate
             {
                 sound = Sound();
                 drum = Drum(mode);
+                // An idle instrument that also waits for the animation event: only the one played answers it.
+                gong = Place("Gong", new Vector3(6, 0, 4), 0).gameObject.AddComponent<InstrumentHandler>();
+                gong.instrumentName = "Gong";
+                gong.instrumentAnimators = new[] { Under<Animator>("Gong Disc", gong.transform, Vector3.zero) };
+                gong.playInstrumentsOnAnimationEvent = true;
             });
             Hold(KeyCode.UpArrow, () => drum.GetComponent<ActionAreaTrigger>().playerInArea, 3);
             Tap(KeyCode.Space);
@@ -585,6 +592,8 @@ public class InteractionTests
             Until(() => drum.audioSource.isPlaying, 1);
             Assert.Equal(mode == InstrumentHandler.AudioPlayTrigger.AfterLockOnComplete ? 0f : mode == InstrumentHandler.AudioPlayTrigger.TimeDelay ? 0.3f : 0.6f, Time.time - started, 1);
             Assert.False(Walks(rig));
+            Assert.True(drum.instrumentAnimators[0].GetBool("Play"));
+            Assert.False(gong.instrumentAnimators[0].GetBool("Play"), mode + " leaves the idle gong alone");
             if (drum.manualStop)
             {
                 Tap(KeyCode.Space);
