@@ -684,13 +684,13 @@ public class PhotosphereController : MonoBehaviour,IInputStateUpdater
 		}
 		ResetSamples();
 
-		// The listener is looked up and registered only once per controller. Later initialisations
-		// reuse it.
+		// The listener is looked up only once per controller. It is registered on each
+		// initialisation, since Exit unregisters it.
 		if(compassQualityListener == null) {
 			compassQualityListener =  FindObjectOfType<CompassQualityListener>();
-			compassQualityListener.RegisterListener();
-			compassQualityListener.SetCompassCalibrationThreshold(3);
 		}
+		compassQualityListener.RegisterListener();
+		compassQualityListener.SetCompassCalibrationThreshold(3);
 		compassInitialized = true;
 	}
 
